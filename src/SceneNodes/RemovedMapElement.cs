@@ -1,0 +1,47 @@
+/*
+ * Placeholder MapElement with a fixed id "(removed)", fixed names and type texts, and the category
+ * value 99999. When no visual is given it uses one shared default: a red question-circle icon at
+ * size 100 labelled "(removed)", built once in the static constructor. Null commands are allowed
+ * because the base class replaces them with an empty array.
+ */
+#nullable enable
+
+using System.Windows.Media;
+using Ixdalin.MapView.Client.Models;
+using Ixdalin.MapView.Core.Commands;
+using FontAwesome.WPF;
+
+namespace Ixdalin.MapView.Core.Desktop.SceneNodes
+{
+    internal sealed class RemovedMapElement : MapElement
+    {
+        private static readonly SceneNodeVisual _defaultVisual;
+
+        static RemovedMapElement()
+        {
+            var vector = FontAwesomeIcon.QuestionCircle;
+            var imageSource = ImageAwesome.CreateImageSource(vector, Brushes.Red, 100d);
+            _defaultVisual = new SceneNodeVisual("(removed)", "(removed node)", "(removed node type)", new IconSet(imageSource));
+        }
+
+        public RemovedMapElement(string moduleId,
+                                 string? description = null,
+                                 CommandDescriptor[]? commands = null,
+                                 SceneNodeVisual? visual = null,
+                                 SceneNodeInfo? sceneNodeInfo = null)
+            : base("(removed)",
+                  null,
+                  moduleId,
+                  "(removed node)",
+                  "(removed node type)",
+                  "(removed node type)",
+                  "(removed device family)",
+                  description,
+                  commands,
+                  (SceneNodeCategory)99999,
+                  visual ?? _defaultVisual,
+                  sceneNodeInfo)
+        {
+        }
+    }
+}
