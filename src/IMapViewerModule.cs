@@ -9,7 +9,6 @@
  */
 using Ixdalin.MapView.Core.Areas;
 using Ixdalin.MapView.Core.Commands;
-using Ixdalin.MapView.Core.Desktop.MapActions;
 using Ixdalin.MapView.Core.Events;
 using Ixdalin.MapView.Core.Policies;
 using Ixdalin.MapView.Core.SceneNodes;

@@ -8,7 +8,6 @@ using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop.Authorization;
 using Serilog;
 using Ixdalin.MapView.Core.Policies;
-using Ixdalin.MapView.Core.Desktop.Services;
 using Ixdalin.MapView.Core.Authorization;
 using Ixdalin.MapView.Core.Notifications;
 

@@ -1,6 +1,5 @@
 using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop.SceneNodes;
-using Ixdalin.MapView.Core.Desktop.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

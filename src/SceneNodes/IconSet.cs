@@ -155,7 +155,7 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
             {
                 return bitmapImage.PixelWidth;
             }
-            else if (imgSrc is CachedBitmap cachedBitmap)
+            else if (imgSrc is System.Windows.Media.Imaging.CachedBitmap cachedBitmap)
             {
                 return cachedBitmap.PixelWidth;
             }

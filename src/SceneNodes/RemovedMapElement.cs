@@ -9,6 +9,7 @@
 using System.Windows.Media;
 using Ixdalin.MapView.Client.Models;
 using Ixdalin.MapView.Core.Commands;
+using Ixdalin.MapView.Core.SceneNodes;
 using FontAwesome.WPF;
 
 namespace Ixdalin.MapView.Core.Desktop.SceneNodes

@@ -7,11 +7,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Ixdalin.MapView.Core.Commands;
+    using Ixdalin.MapView.Core.SceneNodes;
     using Ixdalin.MapView.Core.Desktop.Common;
     using Ixdalin.MapView.Core.Desktop.Extensions;
     using Ixdalin.MapView.Core.Desktop.Models;
     using Ixdalin.MapView.Core.Desktop.Properties;
-    using Ixdalin.MapView.Core.Desktop.SceneMarkers;
     using Ixdalin.MapView.Core.Desktop.SceneNodes;
     using MaterialDesignThemes.Wpf;
     using Serilog;

@@ -12,7 +12,6 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
     using System.Threading.Tasks;
     using System.Windows.Media;
 
-    using Ixdalin.MapView.Core.Desktop.Bus.SceneNodeMessages;
     using Ixdalin.MapView.Core.Desktop.SceneNodes;
 
     public class AccessEventsDeviceViewModel : BindableBase
@@ -98,7 +97,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             var newValue = !IsSelected ?? true;
 
             // first, toggle all child (events devices in our case)
-            var descendants = Descendants(this).ToList();
+            var descendants = this.Descendants().ToList();
 
             foreach (var descendant in descendants)
             {

@@ -24,7 +24,6 @@ using Serilog;
 
 namespace Ixdalin.MapView.Core.Desktop.ViewModels
 {
-    public delegate void EventsClearedDelegate();
 
     public class AlarmListViewModel : BindableBase
     {
@@ -486,7 +485,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                         {
                             item.State = alarmModel.LastUpdatedBy == Authorization.Session.Current.UserName
                                 ? AlarmViewModel.AlarmState.Accepted
-                                : AlarmViewModel.AlarmState.AcceptedByOther;
+                                : AlarmViewModel.AlarmState.AcceptedRemote;
                             item.LastUpdatedBy = alarmModel.LastUpdatedBy;
                         }
 
@@ -780,7 +779,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 {
                     var messageText = string.Format(
                         Resources.AlarmListViewModel_CheckForUnhandledAlarms_The_maximum_number_of_alarms_to_show_is_exceeded, 
-                        MaxNumberOfAlarms);
+                        unhandledAlarms, MaxNumberOfAlarms);
                     await MessageBoxes.DoInfoAsync(messageText);
                 }
 
@@ -800,11 +799,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             {
                 // we're only interested in additions
                 _numCritical += eventArgs.NewItems.Cast<AlarmViewModel>().Count(
-                    e => e.Category == AlarmCategory.Warning1 || e.Category == AlarmCategory.Warning2);
+                    e => e.Category == AlarmCategory.Critical || e.Category == AlarmCategory.Threat);
             }
             else
             {
-                _numCritical = Alarms.Count(e => e.Category == AlarmCategory.Warning1 || e.Category == AlarmCategory.Warning2);
+                _numCritical = Alarms.Count(e => e.Category == AlarmCategory.Critical || e.Category == AlarmCategory.Threat);
             }
 
             Changed = true;

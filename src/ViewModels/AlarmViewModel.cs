@@ -239,12 +239,12 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
             switch (alarm.AlarmStatus)
             {
-                case AlarmStatus.New:
+                case AlarmStatus.Active:
                     {
                         State = AlarmState.New;
                         break;
                     }
-                case AlarmStatus.Accepted:
+                case AlarmStatus.New:
                     {
                         var loggedInUserName = Session.Current.UserName;
 

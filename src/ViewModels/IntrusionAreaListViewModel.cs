@@ -122,7 +122,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                         _listAreas.Add(new IntrusionAreaViewModel(area.Id, area.PanelId, area.PanelName, area.AreaNumber, area.AreaName,
                             area.ArmingState, area.IsReadyToArm, defaultCommand,
-                            alarmProcessingInfo?.State ?? AlarmProcessingState.NoAlarm, alarmProcessingInfo?.AlarmTitle ?? string.Empty));
+                            alarmProcessingInfo?.State ?? AlarmProcessingState.None, alarmProcessingInfo?.AlarmTitle ?? string.Empty));
                     }
                 }
 
@@ -288,7 +288,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             foreach (var area in _listAreas)
             {
                 var alarmProcessingInfo = context.GetProcessingInfo(area.Id);
-                area.AlarmProcessingState = alarmProcessingInfo?.State ?? AlarmProcessingState.NoAlarm;
+                area.AlarmProcessingState = alarmProcessingInfo?.State ?? AlarmProcessingState.None;
                 area.AlarmProcessingStateToolTip = alarmProcessingInfo?.AlarmTitle ?? string.Empty;
                 area.IsFocused = alarmProcessingInfo?.IsFocused ?? false;
             }

@@ -93,7 +93,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             }
         }
 
-        public bool InAlarmProcessing => _alarmProcessingState != AlarmProcessingState.Undefined;
+        public bool InAlarmProcessing => _alarmProcessingState != AlarmProcessingState.None;
 
         public string AlarmProcessingStateToolTip
         {

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
-using Ixdalin.MapView.Configuration;
 using Ixdalin.MapView.Core.Authorization;
 using Ixdalin.MapView.Core.Constants;
 using Ixdalin.MapView.Core.Desktop.Authorization;

@@ -11,7 +11,6 @@ using System.ComponentModel;
 using Serilog;
 using System.Globalization;
 using Ixdalin.MapView.Core.Commands;
-using Ixdalin.MapView.Core.Common;
 using Ixdalin.MapView.Core.Desktop.Common;
 using Ixdalin.MapView.Core.Desktop.Extensions;
 using Ixdalin.MapView.Core.Desktop.Mediator;

@@ -161,7 +161,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     var selectedScene = SelectedScene;
                     if (selectedScene is not null)
                     {
-                        _sceneHistory.Append(selectedScene.SceneId, selectedScene.Name, doUpdatePosition: true);
+                        _sceneHistory.Append(selectedScene.SceneId, selectedScene.Name, updatePos: true);
                     }
 
                     await UpdateScenesPerDeviceAsync();

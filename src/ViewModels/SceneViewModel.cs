@@ -202,14 +202,14 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     parentId: string.Empty,
                     moduleId: sceneNodeInfo.ModuleId,
                     name: sceneNodeInfo.Name,
-                    originalName: sceneNodeInfo.Name,
-                    longAddress: string.Empty,
-                    shortAddress: string.Empty,
+                    typeId: sceneNodeInfo.Name,
+                    typeName: string.Empty,
+                    deviceFamily: string.Empty,
                     description: sceneNodeInfo.Description,
-                    actions: null,
+                    commands: null,
                     category: SceneNodeCategory.Internal,
                     visual: sceneNodeVisual,
-                    info: sceneNodeInfo);
+                    sceneNodeInfo: sceneNodeInfo);
             }
             else
             {

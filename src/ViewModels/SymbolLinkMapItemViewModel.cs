@@ -6,7 +6,6 @@ using Ixdalin.MapView.Core.Desktop.Common;
 using Ixdalin.MapView.Core.Desktop.Manager;
 using Ixdalin.MapView.Core.Desktop.Properties;
 using Ixdalin.MapView.Core.Desktop.SceneNodes;
-using Ixdalin.MapView.Core.Modules;
 using Ixdalin.MapView.Core.Policies;
 using Serilog;
 using Xceed.Wpf.Toolkit.PropertyGrid;
@@ -148,7 +147,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
     {
       base.SetProperties(properties);
       ReferencedSceneId = PropertiesHelper.GetReferencedSceneId(properties);
-      IconName = PropertiesHelper.GetIconName(properties);
+      IconName = PropertiesHelper.GetIconName(properties, IconName);
     }
 
     private static IconSet GetImagesBySymbolName(string symbolName)

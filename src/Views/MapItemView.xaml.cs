@@ -9,7 +9,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Ixdalin.MapView.Controls;
 using Ixdalin.MapView.Core.Desktop.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -44,7 +43,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
             // The base handler runs first so the new ZIndex value is already stored when it is
             // read back.
             base.OnPropertyChanged(e);
-            if (e.Property.Name == ZIndexProperty.Name)
+            if (e.Property.Name == Panel.ZIndexProperty.Name)
             {
                 SetZIndexOfParentContentPresenter();
             }
@@ -54,10 +53,10 @@ namespace Ixdalin.MapView.Core.Desktop.Views
         {
             // The item's own ZIndex is copied to its ContentPresenter, which is the element the
             // panel actually orders.
-            int currentZIndex = (int)GetValue(ZIndexProperty);
+            int currentZIndex = (int)GetValue(Panel.ZIndexProperty);
             if (VisualTreeHelper.GetParent(this) is ContentPresenter parent)
             {
-                parent.SetValue(ZIndexProperty, currentZIndex); // Force the Z-DEPTH of the parent to be the same
+                parent.SetValue(Panel.ZIndexProperty, currentZIndex); // Force the Z-DEPTH of the parent to be the same
             }
         }
 
@@ -88,6 +87,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
             mapItemViewModel.IsSelected = true;
             SelectionManager.SelectedObject = mapItemViewModel;
             _pointDragStart = e.GetPosition(_gridMapItem);
+            Focus();
         }
 
         private async void _gridMapItemRoot_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -588,7 +588,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
             }
 
             // Show instructions for the start point
-            Instructions = Resources.Instructions_SetStartPoint;
+            Instructions = Properties.Resources.Instructions_SetStartPoint;
 
             // Clear selection
             SelectionManager.SelectedObject = null;
@@ -612,7 +612,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
             {
                 _newPolyline.Points.Add(newPoint);
                 // Special placing for first point
-                Instructions = Resources.Instructions_SetNextPoint;
+                Instructions = Properties.Resources.Instructions_SetNextPoint;
             }
 
             // Duplicate last one (and used for next mouse move)

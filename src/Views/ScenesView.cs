@@ -109,6 +109,10 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 
         }
 
+        private async void NavigateBackClick(object sender, RoutedEventArgs e) => await ViewModel.NavigateToPreviousScene();
+
+        private async void NavigateForwardClick(object sender, RoutedEventArgs e) => await ViewModel.NavigateToNextScene();
+
         private async void _treeView_OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             // PreviewMouseRightButtonDown tunnels, so the outermost row runs this handler first.

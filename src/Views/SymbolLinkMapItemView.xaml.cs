@@ -47,7 +47,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 	    protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
 	    {
 	        base.OnPropertyChanged(e);
-	        if ((e.Property.Name == ZIndexProperty.Name))
+	        if ((e.Property.Name == Panel.ZIndexProperty.Name))
 	        {
 	            SetZIndexOfParentContentPresenter();
 	        }
@@ -59,10 +59,10 @@ namespace Ixdalin.MapView.Core.Desktop.Views
         /// </summary>
         private void SetZIndexOfParentContentPresenter()
         {
-            var zVal = (int)GetValue(ZIndexProperty);
+            var zVal = (int)GetValue(Panel.ZIndexProperty);
             if (VisualTreeHelper.GetParent(this) is ContentPresenter contentPresenter)
             {
-                contentPresenter.SetValue(ZIndexProperty, zVal);
+                contentPresenter.SetValue(Panel.ZIndexProperty, zVal);
             }
         }
 
@@ -93,6 +93,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 			SelectionManager.SelectedObject = vm;
 
 			_pointDragStart = e.GetPosition(_gridMapItem);
+			Focus();
 		}
 
 	    /// <summary>

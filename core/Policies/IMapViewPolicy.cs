@@ -1,0 +1,58 @@
+/*
+ * The error-handling and authorization policies the host hands to view models and modules: the
+ * exception policy, the registered authorization policies, and Polly policies built on the
+ * exception policy (execution with fallback to the user message, reconnect with retries).
+ */
+using System.Collections.Generic;
+using Polly;
+
+namespace Ixdalin.MapView.Core.Policies
+{
+    /// <summary>
+    /// Policies for executing backend calls and checking permissions.
+    /// </summary>
+    public interface IMapViewPolicy
+    {
+        /// <summary>
+        /// Classifies and reports failures.
+        /// </summary>
+        IExceptionPolicy ExceptionPolicy { get; }
+
+        /// <summary>
+        /// The authorization policies, one per feature.
+        /// </summary>
+        IReadOnlyList<IAuthorizationPolicy> AuthorizationPolicies { get; }
+
+        /// <summary>
+        /// Reports a handled failure through the exception policy instead of throwing. The message
+        /// shown is taken from the context key "UserFriendlyMessage", else the exception message.
+        /// </summary>
+        IAsyncPolicy ExecutionPolicy { get; }
+
+        /// <summary>
+        /// The execution policy around retries of transient failures.
+        /// </summary>
+        IAsyncPolicy ReconnectPolicy { get; }
+
+        /// <summary>
+        /// Creates a policy that retries an action a limited number of times.
+        /// </summary>
+        IRetryPolicy CreateRetryPolicy();
+
+        /// <summary>
+        /// Creates an execution policy, around retries of transient failures, that returns
+        /// default(T) after reporting a handled failure with the message.
+        /// </summary>
+        IAsyncPolicy<T> CreateReconnectPolicy<T>(string userFriendlyMessage);
+
+        /// <summary>
+        /// Creates a policy that returns default(T) after reporting a handled failure with the message.
+        /// </summary>
+        IAsyncPolicy<T> CreateExecutionPolicy<T>(string userFriendlyMessage);
+
+        /// <summary>
+        /// Re-arms error reporting after a forced logoff.
+        /// </summary>
+        void Reset();
+    }
+}

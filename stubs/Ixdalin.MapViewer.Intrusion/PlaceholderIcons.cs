@@ -1,0 +1,34 @@
+/*
+ * Stand-in for the intrusion module, which talks to intrusion panels: its icons. The art is not
+ * available, so every icon is a blank placeholder, a plain square of one colour.
+ */
+using System.Collections.Concurrent;
+using System.Windows;
+using System.Windows.Media;
+using Ixdalin.MapView.Core.Desktop.SceneNodes;
+
+namespace Ixdalin.MapViewer.Intrusion
+{
+    internal static class PlaceholderIcons
+    {
+        private const double IconSize = 32;
+        private static readonly ConcurrentDictionary<Color, IconSet> IconSets = new ConcurrentDictionary<Color, IconSet>();
+
+        /// <summary>
+        /// The icon of the panel and of every area.
+        /// </summary>
+        public static IconSet Device => Get(Color.FromRgb(0xB0, 0xBE, 0xC5));
+
+        public static IconSet Get(Color color)
+        {
+            return IconSets.GetOrAdd(color, c =>
+            {
+                var brush = new SolidColorBrush(c);
+                brush.Freeze();
+                var image = new DrawingImage(new GeometryDrawing(brush, null, new RectangleGeometry(new Rect(0, 0, IconSize, IconSize))));
+                image.Freeze();
+                return new IconSet(image);
+            });
+        }
+    }
+}
