@@ -17,7 +17,7 @@ using Ixdalin.MapView.Core.Desktop.Extensions;
 using Ixdalin.MapView.Core.Desktop.Manager;
 using Ixdalin.MapView.Core.Desktop.Mediator;
 using Ixdalin.MapView.Core.Desktop.Policies;
-using Ixdalin.MapView.Core.Desktop.Properties;
+using Texts = Ixdalin.MapView.Core.Desktop.Properties.Resources;
 using Ixdalin.MapView.Core.Desktop.SceneNodes;
 using Ixdalin.MapView.Core.Desktop.ViewModels;
 using Ixdalin.MapView.Core.Desktop.Views;
@@ -100,15 +100,15 @@ namespace Ixdalin.MapView.App
 
             var preloadTasks = new List<IPreloadTask>
             {
-                new PreloadTask(extensions.LoadModulesAsync, Resources.LogonDoLogonText),
-                new PreloadTask(() => extensions.InitializeModulesAsync(_policy, VersionManager.Instance, new DialogService(), notificationProxy), Resources.LogonDoLogonText),
-                new PreloadTask(_repository.InitializeAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_sceneList.InitializeAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_sceneNodes.ReloadAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_intrusionAreas.InitializeAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_accessAreas.InitializeAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_accessEvents.InitializeAsync, Resources.LogonDoLogonText),
-                new PreloadTask(_editor.InitializeAsync, Resources.LogonDoLogonText)
+                new PreloadTask(extensions.LoadModulesAsync, Texts.LogonDoLogonText),
+                new PreloadTask(() => extensions.InitializeModulesAsync(_policy, VersionManager.Instance, new DialogService(), notificationProxy), Texts.LogonDoLogonText),
+                new PreloadTask(_repository.InitializeAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_sceneList.InitializeAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_sceneNodes.ReloadAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_intrusionAreas.InitializeAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_accessAreas.InitializeAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_accessEvents.InitializeAsync, Texts.LogonDoLogonText),
+                new PreloadTask(_editor.InitializeAsync, Texts.LogonDoLogonText)
             };
 
             var logon = new LogonViewModel(preloadTasks, OnLogonCompletedAsync, _policy, loginClient, DefaultOptionsProvider.Instance);

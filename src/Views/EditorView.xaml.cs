@@ -39,7 +39,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 
         private async void OnAboutClick(object sender, RoutedEventArgs e)
         {
-            await DialogHost.Show(new AboutDialog { DataContext = new AboutDialogModel() }, MapViewerConstants.MainWindowDialogHost);
+            await DialogHost.Show(new AboutDialog(), MapViewerConstants.MainWindowDialogHost);
         }
 
         private void OnLogoffClick(object sender, RoutedEventArgs e)

@@ -1,11 +1,12 @@
 /*
  * Backs the dialog that adds a scene: name, description, division out of the granted ones and the
  * floor-plan image file, picked with the file dialog. CanSave holds while a name, an image and a
- * division are given. ValidateImageFileSizeAsync refuses image files larger than the limit and
+ * division are given; a blank name also shows the required-field message at the name box. ValidateImageFileSizeAsync refuses image files larger than the limit and
  * files whose size cannot be read, and tells the user why.
  */
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,7 +17,7 @@ using Microsoft.Win32;
 
 namespace Ixdalin.MapView.Core.Desktop.ViewModels.MatrixViewModels
 {
-    public class CreateSceneViewModel : BindableBase
+    public class CreateSceneViewModel : BindableBase, IDataErrorInfo
     {
         /// <summary>
         /// Largest accepted image file, in bytes (20 MB).
@@ -69,6 +70,14 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels.MatrixViewModels
                                        && SelectedDivision is not null;
 
         public RelayCommand SelectImageCommand { get; }
+
+        public string Error => null;
+
+        /// <summary>
+        /// The required-field message for a blank name, otherwise null.
+        /// </summary>
+        public string this[string columnName] =>
+            columnName == nameof(Name) && string.IsNullOrWhiteSpace(Name) ? Resources.MsgFieldIsRequired : null;
 
         /// <summary>
         /// False, after telling the user, when the file exceeds <see cref="MaxImageFileSize"/> or
