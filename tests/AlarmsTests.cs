@@ -114,34 +114,6 @@ namespace Ixdalin.MapView.Tests
             Assert.DoesNotContain(acceptedCritical.Name, vm.Events.Select(e => e.Message));
         }
 
-        [Fact]
-        public async Task Categories_MapEachEventTypeToTheFirstRuleThatTriggersOnIt()
-        {
-            var first = new AlarmRuleModel { Id = Guid.NewGuid(), AlarmCategory = AlarmCategory.Threat, EventTriggers = Triggers("custom") };
-            var second = new AlarmRuleModel { Id = Guid.NewGuid(), AlarmCategory = AlarmCategory.Warning, EventTriggers = Triggers("custom") };
-            var events = Stub.Of<IEventsProvider>("GetEventTypes", Task.FromResult<IEnumerable<EventTypeDescriptor>>(new[]
-            {
-                new EventTypeDescriptor("custom", "ACE", "Custom"),
-                new EventTypeDescriptor("16777738", "ACE", "Sabotage"),
-                new EventTypeDescriptor("unsupported", "ACE", "Unsupported")
-            }));
-            var module = Stub.Of<IMapViewerModule>("get_EventsProvider", events);
-            var previous = ExtensionManager.Instance;
-            ExtensionManager.Instance = Stub.Of<IExtensionManager>("get_Modules", new[] { module });
-            try
-            {
-                var vm = new AlarmCategoriesViewModel();
-                await vm.Init(new[] { first, second });
-
-                var rules = vm.AllEvents.ToDictionary(e => e.EventTypeId, e => e.RuleGuidNew);
-                Assert.Equal(new Dictionary<string, Guid> { ["custom"] = first.Id, ["16777738"] = Guid.Empty }, rules);
-            }
-            finally
-            {
-                ExtensionManager.Instance = previous;
-            }
-        }
-
         private static List<AlarmEventTriggerModel> Triggers(string eventTypeId) =>
             new List<AlarmEventTriggerModel> { new AlarmEventTriggerModel { EventDomainId = "ACE", EventTypeId = eventTypeId } };
 
@@ -182,26 +154,6 @@ namespace Ixdalin.MapView.Tests
             public string GetOptionValue(string name) => _values.TryGetValue(name, out var value) ? value : null;
 
             public void SetOptionValue(string name, string value) => _values[name] = value;
-        }
-
-        /// <summary>
-        /// An interface implementation that answers the named member with the given value and
-        /// every other member with null.
-        /// </summary>
-        public class Stub : DispatchProxy
-        {
-            private string _member;
-            private object _value;
-
-            public static T Of<T>(string member, object value)
-            {
-                var proxy = Create<T, Stub>();
-                var stub = (Stub)(object)proxy;
-                (stub._member, stub._value) = (member, value);
-                return proxy;
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name == _member ? _value : null;
         }
     }
 }

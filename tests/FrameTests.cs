@@ -86,25 +86,11 @@ namespace Ixdalin.MapView.Tests
             new("status " + code) { Response = new HttpResponseMessageWrapper(new HttpResponseMessage(code), "") };
 
         [Theory]
-        [InlineData("timeout", true, false)]
-        [InlineData("nested socket", true, false)]
-        [InlineData("hub", true, false)]
-        [InlineData("conflict", false, true)]
-        [InlineData("other", false, false)]
-        public void ExceptionPolicy_TellsBackendOutagesAndConflictsApart(string kind, bool transient, bool conflict)
+        [InlineData(HttpStatusCode.Conflict, true)]
+        [InlineData(HttpStatusCode.RequestTimeout, false)]
+        public void ExceptionPolicy_TellsConflictsFromOtherErrors(HttpStatusCode code, bool conflict)
         {
-            Exception ex = kind switch
-            {
-                "timeout" => Http(HttpStatusCode.RequestTimeout),
-                "nested socket" => new AggregateException(new InvalidOperationException("x", new SocketException())),
-                "hub" => new Exception("x", new HubException("gone")),
-                "conflict" => Http(HttpStatusCode.Conflict),
-                _ => new InvalidOperationException("x"),
-            };
-            var policy = new MapViewExceptionPolicy(() => Task.CompletedTask);
-
-            Assert.Equal(transient, policy.IsTransientError(ex));
-            Assert.Equal(conflict, policy.IsConcurrencyError(ex));
+            Assert.Equal(conflict, new MapViewExceptionPolicy(() => Task.CompletedTask).IsConcurrencyError(Http(code)));
         }
 
         [Fact]

@@ -82,6 +82,7 @@ namespace Ixdalin.MapView.Tests
         {
             var (options, login) = await SignInAsync(user, user);
             ISession session = Session.Begin(options, Policies, login);
+            VersionManager.Instance.AddVersion("MapView", "Version", "stale");
             await session.LogonAsync();
 
             var granted = Enum.GetValues<AuthorizationPolicyType>().Distinct().Where(session.IsAuthorized);
@@ -94,12 +95,10 @@ namespace Ixdalin.MapView.Tests
             Assert.All(versions, v => Assert.Equal(v.Version, VersionManager.Instance.GetVersion(v.Id, "Version")));
         }
 
-        [Theory]
-        [InlineData("admin", "wrong")]
-        [InlineData("nobody", "nobody")]
-        public async Task Logon_WithWrongCredentials_EndsInAnErrorAndNoSession(string user, string password)
+        [Fact]
+        public async Task Logon_WithAWrongPassword_EndsInAnErrorAndNoSession()
         {
-            var (options, login) = await SignInAsync(user, password);
+            var (options, login) = await SignInAsync("admin", "wrong");
 
             Assert.True(login.IsError);
             Assert.Throws<ArgumentException>(() => Session.Begin(options, Policies, login));

@@ -161,10 +161,10 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 case AreaArmingStates.RESTRICTED_BUT_UNSET:
                 case AreaArmingStates.PARTIALIZED:
                 case AreaArmingStates.PART_ON_DELAY:
-                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_Disarm_Area");
+                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_All_On_Instant");
                 case AreaArmingStates.ALL_ON_INSTANT:
                 case AreaArmingStates.ALL_ON_DELAY:
-                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_All_On_Instant");
+                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_Disarm_Area");
                 default:
                     return null;
             }

@@ -63,7 +63,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             if (areaNamesNotReadyToArm.Length > 0 && CommandTypeConstants.IsAllOnArmingCommand(commandDescriptor.Id))
             {
                 var messageText = Resources.AlarmListViewModel_MsgQueryFmtConfirmArmOnMultipleNotReadyToArm;
-                var messageTextFinal = string.Format(messageText, string.Join(", ", areaNamesNotReadyToArm));
+                var messageTextFinal = string.Format(messageText, Environment.NewLine, string.Join(", ", areaNamesNotReadyToArm), "are not");
 
                 var confirmationDialog = new ConfirmationDialog
                 {

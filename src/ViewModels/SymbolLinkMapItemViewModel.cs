@@ -186,7 +186,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         IsToolTipEnabled = !string.IsNullOrEmpty(referencedSceneName);
         if (IsToolTipEnabled)
         {
-          ToolTipText = string.Format(Resources.ToolTipFmtNavigateToScene, referencedSceneName);
+          ToolTipText = string.Format(Resources.ToolTipFmtNavigateToScene, Environment.NewLine, referencedSceneName);
         }
       }
       else

@@ -4,29 +4,16 @@
  * state, counts included, which commands change in memory.
  */
 using System.Collections.Generic;
-using System.IO;
-using Ixdalin.MapView.Core.Desktop.SceneNodes;
 using Ixdalin.MapView.Core.SceneNodes;
-using Newtonsoft.Json;
+using Ixdalin.MapViewer.Common;
 
 namespace Ixdalin.MapViewer.Access
 {
-    internal sealed class AccessData
+    internal sealed class AccessData : ModuleData
     {
         public List<DeviceData> Devices { get; set; }
         public List<AreaData> Areas { get; set; }
         public List<CredentialHolderData> CredentialHolders { get; set; }
-        public List<EventTypeData> EventTypes { get; set; }
-        public List<StateVisualData> StateVisuals { get; set; }
-
-        public static AccessData Load()
-        {
-            using (Stream stream = typeof(AccessData).Assembly.GetManifestResourceStream("access.json"))
-            using (var reader = new StreamReader(stream))
-            {
-                return JsonConvert.DeserializeObject<AccessData>(reader.ReadToEnd());
-            }
-        }
     }
 
     internal sealed class DeviceData
@@ -66,26 +53,5 @@ namespace Ixdalin.MapViewer.Access
     {
         public string Id { get; set; }
         public bool BlackListed { get; set; }
-    }
-
-    internal sealed class EventTypeData
-    {
-        /// <summary>
-        /// The name the code reports the event type by; null for types this stand-in never reports.
-        /// </summary>
-        public string Key { get; set; }
-        public string Id { get; set; }
-        public string Name { get; set; }
-    }
-
-    internal sealed class StateVisualData
-    {
-        public string TypeId { get; set; }
-        public string Value { get; set; }
-        public string Name { get; set; }
-        public string Color { get; set; }
-        public OverlayStyle Style { get; set; }
-        public OverlayAnchorStyle Anchor { get; set; }
-        public int Priority { get; set; }
     }
 }

@@ -8,28 +8,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataService;
 using Ixdalin.MapView.Client.Models;
 using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop.Constants;
-using Serilog;
+using Ixdalin.MapViewer.Common;
 
 namespace Ixdalin.MapViewer.Access
 {
-    internal sealed class AccessSystem
+    internal sealed class AccessSystem : ModuleSystem
     {
-        /// <summary>
-        /// The event domain of access-control events.
-        /// </summary>
-        public const string DomainId = DomainTypeConstants.Access;
-
         private const string Door = "DeviceFamilies.Door";
         private const string Reader = "DeviceFamilies.Reader";
         private const string Output = "DeviceFamilies.Output";
         private const string PresentCardId = "ACE_Reader_PresentCard";
 
-        private static readonly ILogger _logger = Log.ForContext<AccessSystem>();
-        private static readonly Lazy<AccessSystem> LazyInstance = new Lazy<AccessSystem>(() => new AccessSystem(AccessData.Load()));
+        private static readonly Lazy<AccessSystem> LazyInstance = new Lazy<AccessSystem>(() => new AccessSystem(ModuleData.Load<AccessData>("access.json")));
 
         /// <summary>
         /// The commands by device family. A command with a state value sets the device's state to
@@ -47,7 +40,6 @@ namespace Ixdalin.MapViewer.Access
             new AccessCommand("ACE_Output_Off", Output, "Switch off", "Output", "Switches the output off.", "OFF", "OutputSwitched"),
         };
 
-        private readonly object _lock = new object();
         private readonly AccessData _data;
         private readonly Dictionary<string, DeviceData> _devices;
         private readonly Dictionary<string, DateTimeOffset> _changedAt;
@@ -56,6 +48,7 @@ namespace Ixdalin.MapViewer.Access
         public static AccessSystem Instance => LazyInstance.Value;
 
         private AccessSystem(AccessData data)
+            : base(data, DomainTypeConstants.Access)
         {
             _data = data;
             _devices = data.Devices.ToDictionary(d => d.Id);
@@ -65,28 +58,29 @@ namespace Ixdalin.MapViewer.Access
 
         public IReadOnlyList<DeviceData> Devices => _data.Devices;
 
-        public IReadOnlyList<EventTypeData> EventTypes => _data.EventTypes;
-
-        public IReadOnlyList<StateVisualData> StateVisuals => _data.StateVisuals;
-
         public DeviceData GetDevice(string id)
         {
             return id != null && _devices.TryGetValue(id, out DeviceData device) ? device : null;
         }
 
         /// <summary>
-        /// The current state of a device and when it last changed; null for an unknown id.
+        /// The one state of a device.
         /// </summary>
-        public (State State, DateTimeOffset ChangedAt)? GetState(string deviceId)
+        public override IReadOnlyList<(State State, DateTimeOffset ChangedAt)> GetStates(string deviceId)
         {
-            lock (_lock)
+            lock (Lock)
             {
                 DeviceData device = GetDevice(deviceId);
                 if (device == null)
                     return null;
 
-                return (new State { SourceId = device.Id, TypeId = device.StateTypeId, Value = device.StateValue }, _changedAt[device.Id]);
+                return new[] { (new State { SourceId = device.Id, TypeId = device.StateTypeId, Value = device.StateValue }, _changedAt[device.Id]) };
             }
+        }
+
+        public override string GetTypeId(string deviceId)
+        {
+            return GetDevice(deviceId)?.TypeId;
         }
 
         /// <summary>
@@ -94,7 +88,7 @@ namespace Ixdalin.MapViewer.Access
         /// </summary>
         public IReadOnlyList<AreaData> GetAreas()
         {
-            lock (_lock)
+            lock (Lock)
             {
                 return _data.Areas.Select(a => new AreaData
                 {
@@ -109,9 +103,9 @@ namespace Ixdalin.MapViewer.Access
             return _data.Devices.Where(d => d.AreaId == areaId).Select(d => d.Id);
         }
 
-        public IReadOnlyList<CommandDescriptor> GetCommands(string deviceId)
+        public override IReadOnlyList<CommandDescriptor> GetCommands(string deviceId)
         {
-            lock (_lock)
+            lock (Lock)
             {
                 DeviceData device = GetDevice(deviceId);
                 if (device == null)
@@ -119,11 +113,7 @@ namespace Ixdalin.MapViewer.Access
 
                 return Commands
                     .Where(c => c.Family == device.DeviceFamily)
-                    .Select(c =>
-                    {
-                        string reason = GetReasonNotExecutable(c, device);
-                        return new CommandDescriptor(c.Id, c.Name, c.Group, c.Description, reason == null, reason ?? string.Empty);
-                    })
+                    .Select(c => Describe(c.Id, c.Name, c.Group, c.Description, GetReasonNotExecutable(c, device)))
                     .ToList();
             }
         }
@@ -137,7 +127,7 @@ namespace Ixdalin.MapViewer.Access
             var change = new AccessChange();
             var reports = new List<(string EventKey, DeviceData Source, string CredentialHolderId)>();
 
-            lock (_lock)
+            lock (Lock)
             {
                 DeviceData device = GetDevice(deviceId)
                     ?? throw new InvalidOperationException($"The access system has no device '{deviceId}'.");
@@ -161,7 +151,7 @@ namespace Ixdalin.MapViewer.Access
 
             foreach (var report in reports)
             {
-                Report(report.EventKey, report.Source, report.CredentialHolderId);
+                Report(report.EventKey, report.Source.Id, report.Source.Name, report.CredentialHolderId);
             }
 
             return change;
@@ -207,17 +197,6 @@ namespace Ixdalin.MapViewer.Access
         {
             device.StateValue = value;
             _changedAt[device.Id] = DateTimeOffset.Now;
-        }
-
-        /// <summary>
-        /// Reports an event to the DataService store's intake for module events; with a credential
-        /// holder the store also records the access event.
-        /// </summary>
-        private void Report(string eventKey, DeviceData source, string credentialHolderId)
-        {
-            EventTypeData eventType = _data.EventTypes.First(e => e.Key == eventKey);
-            _logger.Debug($"Reporting event {eventType.Name} ({eventType.Id}) of {source.Name}");
-            DataStore.Instance.ReportEvent(eventType.Id, DomainId, source.Id, source.Name, eventType.Name, credentialHolderId);
         }
 
         private sealed record AccessCommand(string Id, string Family, string Name, string Group, string Description, string Value, string EventKey);

@@ -7,30 +7,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataService;
 using Ixdalin.MapView.Client.Models;
 using Ixdalin.MapView.Core.Areas;
 using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop.Constants;
-using Serilog;
+using Ixdalin.MapViewer.Common;
 
 namespace Ixdalin.MapViewer.Intrusion
 {
-    internal sealed class IntrusionSystem
+    internal sealed class IntrusionSystem : ModuleSystem
     {
-        /// <summary>
-        /// The event domain of intrusion events.
-        /// </summary>
-        public const string DomainId = DomainTypeConstants.Intrusion;
-
         public const string PanelState = "INTRUSION_PANEL";
         public const string AreaState = "INTRUSION_AREA";
         public const string ReadyState = "INTRUSION_AREA_READY_TO_ARM";
         public const string BellState = "INTRUSION_AREA_BELL";
         private const string Disarmed = "AREA_DISARMED";
 
-        private static readonly ILogger _logger = Log.ForContext<IntrusionSystem>();
-        private static readonly Lazy<IntrusionSystem> LazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(IntrusionData.Load()));
+        private static readonly Lazy<IntrusionSystem> LazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(ModuleData.Load<IntrusionData>("intrusion.json")));
 
         /// <summary>
         /// The arming commands, each with the INTRUSION_AREA value and the arming state it sets.
@@ -44,22 +37,18 @@ namespace Ixdalin.MapViewer.Intrusion
             new ArmingCommand(CommandTypeConstants.CommandTypeId_PartOnDelay, "Part on delay", "Arms the perimeter of the area with delay.", "AREA_PART_ON_DELAY", AreaArmingStates.PartOnDelay),
         };
 
-        private readonly object _lock = new object();
         private readonly IntrusionData _data;
         private readonly Dictionary<(string SourceId, string TypeId), DateTimeOffset> _changedAt = new Dictionary<(string, string), DateTimeOffset>();
 
         public static IntrusionSystem Instance => LazyInstance.Value;
 
         private IntrusionSystem(IntrusionData data)
+            : base(data, DomainTypeConstants.Intrusion)
         {
             _data = data;
         }
 
         public PanelData Panel => _data.Panel;
-
-        public IReadOnlyList<EventTypeData> EventTypes => _data.EventTypes;
-
-        public IReadOnlyList<StateVisualData> StateVisuals => _data.StateVisuals;
 
         public static AreaArmingStates ToArmingState(string areaStateValue)
         {
@@ -71,7 +60,7 @@ namespace Ixdalin.MapViewer.Intrusion
         /// </summary>
         public IReadOnlyList<AreaData> GetAreas()
         {
-            lock (_lock)
+            lock (Lock)
             {
                 return _data.Areas.Select(a => new AreaData
                 {
@@ -81,12 +70,11 @@ namespace Ixdalin.MapViewer.Intrusion
         }
 
         /// <summary>
-        /// The states of the panel or of an area, the main state first, each with the time it last
-        /// changed; null for an unknown id.
+        /// The states of the panel or of an area: for an area its arming state, readiness to arm and bell.
         /// </summary>
-        public IReadOnlyList<(State State, DateTimeOffset ChangedAt)> GetStates(string sourceId)
+        public override IReadOnlyList<(State State, DateTimeOffset ChangedAt)> GetStates(string sourceId)
         {
-            lock (_lock)
+            lock (Lock)
             {
                 if (sourceId == _data.Panel.Id)
                     return new[] { CreateState(sourceId, PanelState, "CONNECTED") };
@@ -104,15 +92,20 @@ namespace Ixdalin.MapViewer.Intrusion
             }
         }
 
-        public IReadOnlyList<CommandDescriptor> GetCommands(string deviceId)
+        public override string GetTypeId(string sourceId)
         {
-            lock (_lock)
+            return sourceId == _data.Panel.Id ? _data.Panel.TypeId : IntrusionModule.AreaTypeId;
+        }
+
+        public override IReadOnlyList<CommandDescriptor> GetCommands(string deviceId)
+        {
+            lock (Lock)
             {
                 if (deviceId == _data.Panel.Id)
                 {
                     return new[]
                     {
-                        new CommandDescriptor(CommandTypeConstants.CommandTypeId_SyncTime, "Synchronize time", "Panel", "Sets the panel clock to the current time.", true, string.Empty),
+                        Describe(CommandTypeConstants.CommandTypeId_SyncTime, "Synchronize time", "Panel", "Sets the panel clock to the current time.", null),
                     };
                 }
 
@@ -145,7 +138,7 @@ namespace Ixdalin.MapViewer.Intrusion
             var reports = new List<string>();
             string sourceName;
 
-            lock (_lock)
+            lock (Lock)
             {
                 CommandDescriptor descriptor = GetCommands(deviceId).FirstOrDefault(c => c.Id == commandId)
                     ?? throw new InvalidOperationException($"The intrusion system offers no command '{commandId}' on '{deviceId}'.");
@@ -199,11 +192,6 @@ namespace Ixdalin.MapViewer.Intrusion
             return change;
         }
 
-        private static CommandDescriptor Describe(string id, string name, string group, string description, string reasonNotExecutable)
-        {
-            return new CommandDescriptor(id, name, group, description, reasonNotExecutable == null, reasonNotExecutable ?? string.Empty);
-        }
-
         private (State, DateTimeOffset) CreateState(string sourceId, string typeId, string value)
         {
             if (!_changedAt.TryGetValue((sourceId, typeId), out DateTimeOffset changedAt))
@@ -217,16 +205,6 @@ namespace Ixdalin.MapViewer.Intrusion
         private void Touch(string sourceId, string typeId)
         {
             _changedAt[(sourceId, typeId)] = DateTimeOffset.Now;
-        }
-
-        /// <summary>
-        /// Reports an event to the DataService store's intake for module events.
-        /// </summary>
-        private void Report(string eventKey, string sourceId, string sourceName)
-        {
-            EventTypeData eventType = _data.EventTypes.First(e => e.Key == eventKey);
-            _logger.Debug($"Reporting event {eventType.Name} ({eventType.Id}) of {sourceName}");
-            DataStore.Instance.ReportEvent(eventType.Id, DomainId, sourceId, sourceName, eventType.Name);
         }
 
         private sealed record ArmingCommand(string Id, string Name, string Description, string StateValue, AreaArmingStates ArmingState);

@@ -14,6 +14,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
     {
         private readonly PropertyGrid _grid;
         private bool _refreshing;
+        private bool _loaded;
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(object), typeof(PropertyItem), new PropertyMetadata(null, OnValueChanged));
@@ -24,6 +25,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             Instance = instance;
             Descriptor = descriptor;
             Refresh();
+            _loaded = true;
         }
 
         /// <summary>
@@ -83,7 +85,15 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var item = (PropertyItem)d;
-            if (item._refreshing || item.IsReadOnly)
+            // A change the object itself reports is announced too, without writing it back.
+            if (item._refreshing)
+            {
+                if (item._loaded)
+                    item._grid.RaisePropertyValueChanged(item, e.OldValue, e.NewValue);
+                return;
+            }
+
+            if (item.IsReadOnly)
                 return;
 
             item.Descriptor.SetValue(item.Instance, item.ConvertToPropertyType(e.NewValue));

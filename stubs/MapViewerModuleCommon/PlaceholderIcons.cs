@@ -1,5 +1,5 @@
 /*
- * Stand-in for the access-control module, which talks to access devices: its icons. The art is not
+ * Part of the plug-in module stand-ins (access-control and intrusion modules): their icons. The art is not
  * available, so every icon is a blank placeholder, a plain square of one colour.
  */
 using System.Collections.Concurrent;
@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using Ixdalin.MapView.Core.Desktop.SceneNodes;
 
-namespace Ixdalin.MapViewer.Access
+namespace Ixdalin.MapViewer.Common
 {
     internal static class PlaceholderIcons
     {
@@ -15,7 +15,7 @@ namespace Ixdalin.MapViewer.Access
         private static readonly ConcurrentDictionary<Color, IconSet> IconSets = new ConcurrentDictionary<Color, IconSet>();
 
         /// <summary>
-        /// The icon of every device.
+        /// The icon of every device, panel and area.
         /// </summary>
         public static IconSet Device => Get(Color.FromRgb(0xB0, 0xBE, 0xC5));
 

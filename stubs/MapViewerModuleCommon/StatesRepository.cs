@@ -1,9 +1,7 @@
 /*
- * Stand-in for the intrusion module, which talks to intrusion panels: the real-time states of the
- * panel and its areas, read from the intrusion system in memory. A model carries the main state
- * (for an area its arming state) and a visual for each state that the data file gives a look,
- * which is how readiness to arm and an active bell show. Subscribers hear of every state a command
- * changes.
+ * Part of the plug-in module stand-ins (access-control and intrusion modules): the real-time states
+ * of a module's sources, read from its system in memory. A model carries the main state and a visual
+ * for each state that the data file gives a look. Subscribers hear of every state a command changes.
  */
 using System;
 using System.Collections.Generic;
@@ -12,15 +10,15 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using Ixdalin.MapView.Core.Desktop.States;
 
-namespace Ixdalin.MapViewer.Intrusion
+namespace Ixdalin.MapViewer.Common
 {
-    internal sealed class IntrusionStatesRepository : IStatesRepository
+    internal sealed class StatesRepository : IStatesRepository
     {
-        private readonly IntrusionSystem _system;
+        private readonly ModuleSystem _system;
         private readonly Dictionary<StateDescriptor, StateVisualSpecification> _specifications;
-        private readonly List<Func<StateModel, Task>> _callbacks = new List<Func<StateModel, Task>>();
+        private readonly CallbackList<Func<StateModel, Task>> _callbacks = new CallbackList<Func<StateModel, Task>>();
 
-        public IntrusionStatesRepository(IntrusionSystem system)
+        public StatesRepository(ModuleSystem system)
         {
             _system = system;
             _specifications = system.StateVisuals.ToDictionary(
@@ -40,17 +38,17 @@ namespace Ixdalin.MapViewer.Intrusion
 
         public Task<IAsyncDisposable> SubscribeAsync(Func<StateModel, Task> stateCallback)
         {
-            return Task.FromResult<IAsyncDisposable>(new Subscription<Func<StateModel, Task>>(_callbacks, stateCallback));
+            return Task.FromResult(_callbacks.Add(stateCallback));
         }
 
         /// <summary>
-        /// Passes the current states of the panel or an area to every subscriber.
+        /// Passes the current states of each source to every subscriber.
         /// </summary>
-        public async Task NotifyAsync(string sourceId)
+        public async Task NotifyAsync(IEnumerable<string> sourceIds)
         {
-            foreach (var callback in Subscription<Func<StateModel, Task>>.Snapshot(_callbacks))
+            foreach (string sourceId in sourceIds)
             {
-                await callback(CreateModel(sourceId));
+                await _callbacks.InvokeAsync(callback => callback(CreateModel(sourceId)));
             }
         }
 
@@ -59,10 +57,7 @@ namespace Ixdalin.MapViewer.Intrusion
         /// </summary>
         public void Release()
         {
-            lock (_callbacks)
-            {
-                _callbacks.Clear();
-            }
+            _callbacks.Clear();
         }
 
         private StateModel CreateModel(string sourceId)

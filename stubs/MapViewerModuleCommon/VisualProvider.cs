@@ -1,8 +1,8 @@
 /*
- * Stand-in for the access-control module, which talks to access devices: the visuals of its scene
- * nodes. A visual is the device's placeholder icon with the overlays, colour and tooltip that the
- * library's StateVisualProcessor derives from the device's state; when a state changes, the
- * subscribers get the device's new visual.
+ * Part of the plug-in module stand-ins (access-control and intrusion modules): the visuals of a
+ * module's scene nodes. A visual is the placeholder icon with the overlays, colour and tooltip that
+ * the library's StateVisualProcessor derives from the states; when a state changes, the subscribers
+ * get the new visual.
  */
 using System;
 using System.Threading.Tasks;
@@ -11,16 +11,16 @@ using Ixdalin.MapView.Core.Desktop.SceneNodes;
 using Ixdalin.MapView.Core.Desktop.States;
 using Ixdalin.MapView.Core.SceneNodes;
 
-namespace Ixdalin.MapViewer.Access
+namespace Ixdalin.MapViewer.Common
 {
-    internal sealed class AccessVisualProvider : ISceneNodeVisualProvider
+    internal sealed class VisualProvider : ISceneNodeVisualProvider
     {
-        private readonly AccessSystem _system;
-        private readonly AccessStatesRepository _states;
+        private readonly ModuleSystem _system;
+        private readonly StatesRepository _states;
         private readonly StateVisualProcessor _processor;
         private readonly string _moduleId;
 
-        public AccessVisualProvider(AccessSystem system, AccessStatesRepository states, string moduleId)
+        public VisualProvider(ModuleSystem system, StatesRepository states, string moduleId)
         {
             _system = system;
             _states = states;
@@ -40,10 +40,9 @@ namespace Ixdalin.MapViewer.Access
         {
             return _states.SubscribeAsync(async stateModel =>
             {
-                DeviceData device = _system.GetDevice(stateModel?.SourceId);
-                if (device != null)
+                if (stateModel != null)
                 {
-                    await sceneNodeVisualCallback(await CreateAsync(device.Id, device.TypeId, stateModel));
+                    await sceneNodeVisualCallback(await CreateAsync(stateModel.SourceId, _system.GetTypeId(stateModel.SourceId), stateModel));
                 }
             });
         }
