@@ -34,16 +34,7 @@ namespace Ixdalin.MapView.Tests
     [Collection("Session")]
     public class AlarmsTests : IAsyncLifetime
     {
-        public async Task InitializeAsync()
-        {
-            Session.End();
-            var options = new Options();
-            options.SetOptionValue("UserName", "admin");
-            options.SetOptionValue("MapViewApiUrAddress", "https://localhost:61802");
-            options.SetOptionValue("AlarmsApiAddress", "https://localhost:61802/alarms");
-            var login = await new AmsLoginClient().ResourceOwnerLoginAsync(null, null, null, "admin", "admin", null);
-            await Session.Begin(options, Array.Empty<IAuthorizationPolicy>(), login).LogonAsync();
-        }
+        public Task InitializeAsync() => FrameSession.LogonAsync("admin");
 
         public Task DisposeAsync()
         {
@@ -146,14 +137,5 @@ namespace Ixdalin.MapView.Tests
             new AlarmListViewModel(Blank<WpfContext>(), Blank<SnackbarClient>(), new AlarmsNotificationChannel(), Blank<MapViewPolicy>());
 
         private static T Blank<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-
-        private sealed class Options : IModuleOptionsProvider
-        {
-            private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
-
-            public string GetOptionValue(string name) => _values.TryGetValue(name, out var value) ? value : null;
-
-            public void SetOptionValue(string name, string value) => _values[name] = value;
-        }
     }
 }

@@ -14,7 +14,6 @@ using Ixdalin.MapView.Core.Areas;
 using Ixdalin.MapView.Core.Authorization;
 using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop;
-using Ixdalin.MapView.Core.Desktop.SceneNodes;
 using Ixdalin.MapView.Core.Events;
 using Ixdalin.MapView.Core.Notifications;
 using Ixdalin.MapView.Core.Policies;
