@@ -1,9 +1,9 @@
 /*
  * Alarm jobs (issue 7): accept and complete through AlarmListViewModel against the Alarms stand-in,
- * the AlarmStatus reading of AlarmViewModel, the audit-trail filter and the mapping of event types
- * to alarm rules. The list view model is built with blank WPF-bound dependencies (WpfContext,
+ * the AlarmStatus reading of AlarmViewModel and the audit-trail filter. The list view model is built with blank WPF-bound dependencies (WpfContext,
  * SnackbarClient, policy), which the paths tested here never touch. Delete and the notification
- * path (OnAlarmAsync) load WPF types and get no test.
+ * path (OnAlarmAsync) load WPF types, and the categories' event types come through
+ * ExtensionManager, which reads the Windows registry: they get no test.
  */
 using System;
 using System.Collections.Generic;
@@ -58,9 +58,9 @@ namespace Ixdalin.MapView.Tests
         }
 
         [Theory]
-        [InlineData(AlarmStatus.Active, "@system@", State.New)]
-        [InlineData(AlarmStatus.New, "admin", State.Accepted)]
-        [InlineData(AlarmStatus.New, "guard", State.AcceptedRemote)]
+        [InlineData(AlarmStatus.New, "@system@", State.New)]
+        [InlineData(AlarmStatus.Accepted, "admin", State.Accepted)]
+        [InlineData(AlarmStatus.Accepted, "guard", State.AcceptedRemote)]
         [InlineData(AlarmStatus.Completed, "admin", State.New)]
         public void StatusReading_GivesTheListState(AlarmStatus status, string lastUpdatedBy, State expected)
         {

@@ -480,7 +480,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 switch (newState)
                 {
-                    case AlarmStatus.New: // accepted
+                    case AlarmStatus.Accepted:
                         if (changeNotification.Action == AlarmChangeAction.AlarmUpdated)
                         {
                             item.State = alarmModel.LastUpdatedBy == Authorization.Session.Current.UserName
@@ -499,7 +499,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                         }
 
                         break;
-                    case AlarmStatus.Active:
+                    case AlarmStatus.New:
                         item.State = AlarmViewModel.AlarmState.New;
                         item.LastUpdatedBy = string.Empty;
                         break;
@@ -509,7 +509,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 }
             }
 
-            else if (alarmModel.AlarmStatus == AlarmStatus.Active) // new alarm
+            else if (alarmModel.AlarmStatus == AlarmStatus.New) // new alarm
             {
                 if (!changeNotification.SessionId.Equals(Authorization.Session.Current.SessionId))
                 {

@@ -239,12 +239,12 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
             switch (alarm.AlarmStatus)
             {
-                case AlarmStatus.Active:
+                case AlarmStatus.New:
                     {
                         State = AlarmState.New;
                         break;
                     }
-                case AlarmStatus.New:
+                case AlarmStatus.Accepted:
                     {
                         var loggedInUserName = Session.Current.UserName;
 

@@ -20,7 +20,15 @@ namespace Ixdalin.MapView.Core.Desktop.Views
         public EditorView()
         {
             InitializeComponent();
+            // Shown again after each logon: edit mode is offered only to a user who may change maps.
+            IsVisibleChanged += (_, __) =>
+            {
+                EditModeButton.Visibility = MayChangeMaps ? Visibility.Visible : Visibility.Collapsed;
+                EditModeButton.IsChecked = ViewModel?.InEditMode;
+            };
         }
+
+        private static bool MayChangeMaps => Session.Current != null && Session.Current.IsAuthorized(AuthorizationPolicyType.CanChangeMaps);
 
         /// <summary>
         /// The program's logoff sequence, run by the Log off button.
@@ -31,7 +39,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 
         private void OnEditModeClick(object sender, RoutedEventArgs e)
         {
-            var editMode = !ViewModel.InEditMode && Session.Current != null && Session.Current.IsAuthorized(AuthorizationPolicyType.CanChangeMaps);
+            var editMode = !ViewModel.InEditMode && MayChangeMaps;
             ViewModel.InEditMode = editMode;
             EditModeManager.EditMode = editMode ? EditMode.EditSelect : EditMode.NoEdit;
             EditModeButton.IsChecked = editMode;

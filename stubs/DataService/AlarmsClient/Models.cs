@@ -21,13 +21,13 @@ namespace Ixdalin.Alarms.Client.Models
     }
 
     /// <summary>
-    /// Alarm status as the API reports it: Active = unhandled, New = accepted (in progress),
+    /// Alarm status as the API reports it: New = unhandled, Accepted = in progress,
     /// Completed = closed, Deleted = marked deleted.
     /// </summary>
     public enum AlarmStatus
     {
-        Active = 0,
-        New = 1,
+        New = 0,
+        Accepted = 1,
         Completed = 4,
         Deleted = 5
     }

@@ -36,8 +36,8 @@ namespace DataService
         {
             switch (state)
             {
-                case AlarmState.Unhandled: return AlarmStatus.Active;
-                case AlarmState.Accepted: return AlarmStatus.New;
+                case AlarmState.Unhandled: return AlarmStatus.New;
+                case AlarmState.Accepted: return AlarmStatus.Accepted;
                 case AlarmState.Closed: return AlarmStatus.Completed;
                 default: return AlarmStatus.Deleted;
             }
