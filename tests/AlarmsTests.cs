@@ -1,9 +1,10 @@
 /*
  * Alarm jobs (issue 7): accept and complete through AlarmListViewModel against the Alarms stand-in,
- * the AlarmStatus reading of AlarmViewModel and the audit-trail filter. The list view model is built with blank WPF-bound dependencies (WpfContext,
- * SnackbarClient, policy), which the paths tested here never touch. Delete and the notification
- * path (OnAlarmAsync) load WPF types, and the categories' event types come through
- * ExtensionManager, which reads the Windows registry: they get no test.
+ * the AlarmStatus reading of AlarmViewModel and the audit-trail filter. The list view model is
+ * built with blank WPF-bound dependencies (WpfContext, SnackbarClient, policy), which the paths
+ * tested here never touch. Delete and the notification path (OnAlarmAsync) load WPF types, and the
+ * categories' event types come through ExtensionManager, which reads the Windows registry: they
+ * get no test.
  */
 using System;
 using System.Collections.Generic;
