@@ -2,7 +2,9 @@
  * Stand-in for the alarm notification hub (Core.Notifications.IAlarmsNotification), in-process on
  * DataStore.AlarmChanged / BulkAlarmsChanged. Every subscriber gets every alarm change with the
  * session id (x-sessionid) of the request that made it; the subscriber itself skips its own. The
- * in-process connection never drops, so onConnected / onDisconnected are not called.
+ * in-process connection never drops, so onConnected / onDisconnected are not called. The bulk
+ * notification is raised on the thread of the operation, before its call returns: so the list
+ * reloads while the session that made it (e.g. the reset at logoff) still exists.
  */
 using System;
 using System.Threading.Tasks;
@@ -22,7 +24,7 @@ namespace DataService.Channels
         }
 
         /// <summary>
-        /// Raised on the thread pool after an operation changed many alarms at once.
+        /// Raised on the operation's thread after it changed many alarms at once.
         /// </summary>
         public event Action<BulkAlarmsChangedNotification> BulkAlarmsChanged;
 
@@ -44,17 +46,14 @@ namespace DataService.Channels
 
         private void OnBulkAlarmsChanged(object sender, EventArgs e)
         {
-            Task.Run(() =>
+            try
             {
-                try
-                {
-                    BulkAlarmsChanged?.Invoke(new BulkAlarmsChangedNotification());
-                }
-                catch (Exception ex)
-                {
-                    _logger.Warning(ex, "Bulk alarms handler failed");
-                }
-            });
+                BulkAlarmsChanged?.Invoke(new BulkAlarmsChangedNotification());
+            }
+            catch (Exception ex)
+            {
+                _logger.Warning(ex, "Bulk alarms handler failed");
+            }
         }
     }
 }

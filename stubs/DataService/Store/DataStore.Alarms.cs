@@ -259,7 +259,11 @@ namespace DataService
             _alarmUsers = seed.AlarmUsers ?? new List<string>();
             foreach (var alarm in seed.Alarms ?? new List<SeedAlarm>())
             {
-                RaiseAlarm(now.AddMinutes(-alarm.MinutesAgo), alarm.Name, alarm.AlarmCategory, alarm.DeviceId, alarm.DeviceName);
+                var record = RaiseAlarm(now.AddMinutes(-alarm.MinutesAgo), alarm.Name, alarm.AlarmCategory, alarm.DeviceId, alarm.DeviceName);
+                if (!string.IsNullOrEmpty(alarm.AcceptedBy))
+                {
+                    SetState(record, AlarmState.Accepted, alarm.AcceptedBy, now);
+                }
             }
         }
 

@@ -78,5 +78,9 @@ namespace DataService
         public AlarmCategory AlarmCategory { get; set; }
         public string DeviceId { get; set; }
         public string DeviceName { get; set; }
+        /// <summary>
+        /// When set, the alarm starts in progress, accepted by this operator.
+        /// </summary>
+        public string AcceptedBy { get; set; }
     }
 }
