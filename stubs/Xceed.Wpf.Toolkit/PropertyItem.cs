@@ -52,14 +52,25 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         internal Type ValueType => Nullable.GetUnderlyingType(Descriptor.PropertyType) ?? Descriptor.PropertyType;
 
         /// <summary>
-        /// Reads the value from the object without writing it back.
+        /// Reads the value from the object without writing it back. A getter that throws shows
+        /// no value, as a binding to the property would.
         /// </summary>
         internal void Refresh()
         {
             _refreshing = true;
             try
             {
-                Value = Descriptor.GetValue(Instance);
+                object value;
+                try
+                {
+                    value = Descriptor.GetValue(Instance);
+                }
+                catch (Exception)
+                {
+                    value = null;
+                }
+
+                Value = value;
             }
             finally
             {

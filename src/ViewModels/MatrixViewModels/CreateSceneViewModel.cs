@@ -77,7 +77,9 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels.MatrixViewModels
         /// The required-field message for a blank name, otherwise null.
         /// </summary>
         public string this[string columnName] =>
-            columnName == nameof(Name) && string.IsNullOrWhiteSpace(Name) ? Resources.MsgFieldIsRequired : null;
+            columnName == nameof(Name) && string.IsNullOrWhiteSpace(Name)
+                ? string.Format(Resources.MsgFieldIsRequired, Resources.CreateSceneDialog_Name)
+                : null;
 
         /// <summary>
         /// False, after telling the user, when the file exceeds <see cref="MaxImageFileSize"/> or
