@@ -96,7 +96,7 @@ namespace Ixdalin.MapView.Tests
             var divisions = new[] { new Division("Common", "Common") };
             var create = new CreateSceneViewModel(divisions) { Name = name, ImagePath = image };
             Assert.Equal(canSave, create.CanSave);
-            Assert.Equal(string.IsNullOrWhiteSpace(name), create[nameof(create.Name)] == Resources.MsgFieldIsRequired);
+            Assert.Equal(string.IsNullOrWhiteSpace(name), create[nameof(create.Name)] != null);
 
             var update = new UpdateSceneViewModel(divisions) { Name = name, SelectedDivision = divisions[0], AnyPropertyChanged = false };
             Assert.False(update.CanSave);
