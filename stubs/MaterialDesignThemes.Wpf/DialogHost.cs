@@ -102,6 +102,9 @@ namespace MaterialDesignThemes.Wpf
             host._closingHandler = closingEventHandler;
             host.SetValue(DialogContentPropertyKey, content);
             host.SetValue(IsOpenPropertyKey, true);
+            // The dialog's buttons asked CloseDialogCommand before they were inside the host;
+            // ask again once the content is in place, as the library does when it opens a dialog.
+            CommandManager.InvalidateRequerySuggested();
             return host._dialogTask.Task;
         }
 
