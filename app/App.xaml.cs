@@ -65,7 +65,8 @@ namespace Ixdalin.MapView.App
                 new OnlineSwipeAuthorizationPolicy(),
                 new ViewAlarmsChangeLogAuthorizationPolicy()
             };
-            var exceptionPolicy = new MapViewExceptionPolicy(LogoffAsync);
+            // The policy reports failures from any thread; the forced logoff touches the window, so it runs on the UI thread.
+            var exceptionPolicy = new MapViewExceptionPolicy(() => Dispatcher.InvokeAsync(LogoffAsync).Task.Unwrap());
             _policy = new MapViewPolicy(exceptionPolicy, authorizationPolicies);
 
             var snackbarQueue = new SnackbarMessageQueue();

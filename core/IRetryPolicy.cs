@@ -14,11 +14,6 @@ namespace Ixdalin.MapView.Core
     public interface IRetryPolicy
     {
         /// <summary>
-        /// Runs the action with retries.
-        /// </summary>
-        Task ExecuteAsync(Action action);
-
-        /// <summary>
         /// Runs the asynchronous action with retries.
         /// </summary>
         Task ExecuteAsync(Func<Task> action);
@@ -27,10 +22,5 @@ namespace Ixdalin.MapView.Core
         /// Handles a failure of an attempt; once the limit is reached it is reported or rethrown.
         /// </summary>
         void HandleException(Exception exception);
-
-        /// <summary>
-        /// Clears the count of attempts made.
-        /// </summary>
-        void Reset();
     }
 }

@@ -1,8 +1,6 @@
 /*
- * Describes one option a module brings along: its name and the value it has until it is set.
+ * Describes one option a module brings along.
  */
-using System;
-
 namespace Ixdalin.MapView.Core
 {
     /// <summary>
@@ -10,20 +8,5 @@ namespace Ixdalin.MapView.Core
     /// </summary>
     public class OptionDefinition
     {
-        public OptionDefinition(string name, string defaultValue)
-        {
-            Name = string.IsNullOrEmpty(name) ? throw new ArgumentNullException(nameof(name)) : name;
-            DefaultValue = defaultValue;
-        }
-
-        /// <summary>
-        /// The option's name, the key used with <see cref="IModuleOptionsProvider"/>.
-        /// </summary>
-        public string Name { get; }
-
-        /// <summary>
-        /// The value used while the option is not set.
-        /// </summary>
-        public string DefaultValue { get; }
     }
 }

@@ -9,16 +9,6 @@ namespace Ixdalin.MapView.Core.Notifications
     /// </summary>
     public class MapChangeNotification
     {
-        public MapChangeNotification()
-        {
-        }
-
-        public MapChangeNotification(MapChangeAction action, object entity)
-        {
-            Action = action;
-            Entity = entity;
-        }
-
         /// <summary>
         /// What happened to the entity.
         /// </summary>

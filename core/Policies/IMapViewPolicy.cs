@@ -1,7 +1,7 @@
 /*
  * The error-handling and authorization policies the host hands to view models and modules: the
  * exception policy, the registered authorization policies, and Polly policies built on the
- * exception policy (execution with fallback to the user message, reconnect with retries).
+ * exception policy (execution with fallback to the user message).
  */
 using System.Collections.Generic;
 using Polly;
@@ -28,22 +28,6 @@ namespace Ixdalin.MapView.Core.Policies
         /// shown is taken from the context key "UserFriendlyMessage", else the exception message.
         /// </summary>
         IAsyncPolicy ExecutionPolicy { get; }
-
-        /// <summary>
-        /// The execution policy around retries of transient failures.
-        /// </summary>
-        IAsyncPolicy ReconnectPolicy { get; }
-
-        /// <summary>
-        /// Creates a policy that retries an action a limited number of times.
-        /// </summary>
-        IRetryPolicy CreateRetryPolicy();
-
-        /// <summary>
-        /// Creates an execution policy, around retries of transient failures, that returns
-        /// default(T) after reporting a handled failure with the message.
-        /// </summary>
-        IAsyncPolicy<T> CreateReconnectPolicy<T>(string userFriendlyMessage);
 
         /// <summary>
         /// Creates a policy that returns default(T) after reporting a handled failure with the message.

@@ -52,7 +52,11 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 
         private void OnLogoffClick(object sender, RoutedEventArgs e)
         {
-            LogoffCommand?.Execute(null);
+            // Like a button bound to the command: not again while a logoff still runs (a double click).
+            if (LogoffCommand?.CanExecute(null) == true)
+            {
+                LogoffCommand.Execute(null);
+            }
         }
     }
 }

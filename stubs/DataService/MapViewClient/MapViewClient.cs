@@ -41,7 +41,7 @@ namespace Ixdalin.MapView.Client
     public interface IMapViewClient : IDisposable
     {
         /// <summary>
-        /// Identifies this client instance; passed back as clientId on every change.
+        /// Identifies this client instance; callers pass it as clientId on every change.
         /// </summary>
         string Id { get; }
         IScenes Scenes { get; }
@@ -159,37 +159,37 @@ namespace Ixdalin.MapView.Client
             => _transport.SendAsync(HttpMethod.Get, $"api/scenes/{id}", c => Store.GetScene(c, id), cancellationToken);
 
         Task<SceneInfo> IScenes.CreateAsync(string clientId, SceneInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Post, "api/scenes", c => Store.CreateScene(c.WithClientId(clientId), body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Post, "api/scenes", c => Store.CreateScene(c, body), cancellationToken);
 
         Task<SceneInfo> IScenes.UpdateAsync(int id, string clientId, SceneInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Put, $"api/scenes/{id}", c => Store.UpdateScene(c.WithClientId(clientId), id, body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Put, $"api/scenes/{id}", c => Store.UpdateScene(c, id, body), cancellationToken);
 
         Task IScenes.DeleteAsync(int id, string clientId, byte[] concurrencyCheckToken, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Delete, $"api/scenes/{id}", c => Store.DeleteScene(c.WithClientId(clientId), id, concurrencyCheckToken), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Delete, $"api/scenes/{id}", c => Store.DeleteScene(c, id, concurrencyCheckToken), cancellationToken);
 
         Task IScenes.SetHomeSceneAsync(int id, string clientId, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Put, $"api/scenes/{id}/home", c => Store.SetHomeScene(c.WithClientId(clientId), id), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Put, $"api/scenes/{id}/home", c => Store.SetHomeScene(c, id), cancellationToken);
 
         Task<SceneImageQueryResult> ISceneImages.QueryAsync(int? sceneId, CancellationToken cancellationToken)
             => _transport.SendAsync(HttpMethod.Get, $"api/sceneimages?sceneId={sceneId}", c => Store.QuerySceneImages(c, sceneId), cancellationToken);
 
         Task<SceneImageInfo> ISceneImages.CreateAsync(string clientId, SceneImageInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Post, "api/sceneimages", c => Store.CreateSceneImage(c.WithClientId(clientId), body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Post, "api/sceneimages", c => Store.CreateSceneImage(c, body), cancellationToken);
 
         Task<SceneImageInfo> ISceneImages.UpdateAsync(int sceneId, string clientId, SceneImageInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Put, $"api/sceneimages/{sceneId}", c => Store.UpdateSceneImage(c.WithClientId(clientId), sceneId, body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Put, $"api/sceneimages/{sceneId}", c => Store.UpdateSceneImage(c, sceneId, body), cancellationToken);
 
         Task<SceneNodeQueryResult> ISceneNodes.QueryAsync(int? sceneId, CancellationToken cancellationToken)
             => _transport.SendAsync(HttpMethod.Get, $"api/scenenodes?sceneId={sceneId}", c => Store.QuerySceneNodes(c, sceneId), cancellationToken);
 
         Task<SceneNodeInfo> ISceneNodes.CreateAsync(string clientId, SceneNodeInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Post, "api/scenenodes", c => Store.CreateSceneNode(c.WithClientId(clientId), body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Post, "api/scenenodes", c => Store.CreateSceneNode(c, body), cancellationToken);
 
         Task<SceneNodeInfo> ISceneNodes.UpdateAsync(int id, string clientId, SceneNodeInfo body, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Put, $"api/scenenodes/{id}", c => Store.UpdateSceneNode(c.WithClientId(clientId), id, body), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Put, $"api/scenenodes/{id}", c => Store.UpdateSceneNode(c, id, body), cancellationToken);
 
         Task ISceneNodes.DeleteAsync(int id, string clientId, CancellationToken cancellationToken)
-            => _transport.SendAsync(HttpMethod.Delete, $"api/scenenodes/{id}", c => Store.DeleteSceneNode(c.WithClientId(clientId), id), cancellationToken);
+            => _transport.SendAsync(HttpMethod.Delete, $"api/scenenodes/{id}", c => Store.DeleteSceneNode(c, id), cancellationToken);
 
         Task<ClaimsResult> IClaims.GetAsync(CancellationToken cancellationToken)
             => _transport.SendAsync(HttpMethod.Get, "api/claims", c => Store.GetClaims(c), cancellationToken);

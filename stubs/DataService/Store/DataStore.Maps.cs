@@ -1,7 +1,7 @@
 /*
  * Stand-in for the MapView API server's scene data: scenes (a tree by ParentSceneId), one image per
  * scene and the scene nodes, with concurrency tokens (a stale token is refused with 409 Conflict).
- * Every change raises MapEntityChanged tagged with the calling client id and access token.
+ * Every change raises MapEntityChanged tagged with the caller's access token.
  */
 using System;
 using System.Collections.Generic;
@@ -454,7 +454,7 @@ namespace DataService
         private static MapEntityChangedEventArgs MapChange(EntityChange action, object entity, RequestContext context)
         {
             var copy = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(entity), entity.GetType());
-            return new MapEntityChangedEventArgs(action, copy, context.ClientId, context.AccessToken);
+            return new MapEntityChangedEventArgs(action, copy, context.AccessToken);
         }
 
         private void PublishMapChanges(IEnumerable<MapEntityChangedEventArgs> changes)

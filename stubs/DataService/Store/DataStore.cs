@@ -29,21 +29,19 @@ namespace DataService
 
     /// <summary>
     /// A map entity changed. Entity is a copy (SceneInfo, SceneImageInfo or SceneNodeInfo);
-    /// ClientId and AccessToken identify the client and the signed-in connection that made it.
+    /// AccessToken identifies the signed-in connection that made it.
     /// </summary>
     public sealed class MapEntityChangedEventArgs : EventArgs
     {
-        public MapEntityChangedEventArgs(EntityChange action, object entity, string clientId, string accessToken)
+        public MapEntityChangedEventArgs(EntityChange action, object entity, string accessToken)
         {
             Action = action;
             Entity = entity;
-            ClientId = clientId;
             AccessToken = accessToken;
         }
 
         public EntityChange Action { get; }
         public object Entity { get; }
-        public string ClientId { get; }
         public string AccessToken { get; }
     }
 
@@ -188,17 +186,6 @@ namespace DataService
                 return refreshToken != null && _refreshTokens.TryGetValue(refreshToken, out var user)
                     ? IssueAccessToken(user, refreshToken)
                     : null;
-            }
-        }
-
-        /// <summary>
-        /// The user name an access token was issued to, or null for an unknown token.
-        /// </summary>
-        public string GetUserName(string accessToken)
-        {
-            lock (_sync)
-            {
-                return accessToken != null && _tokens.TryGetValue(accessToken, out var user) ? user.UserName : null;
             }
         }
 

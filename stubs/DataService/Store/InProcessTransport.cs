@@ -23,21 +23,14 @@ namespace DataService
     /// </summary>
     public sealed class RequestContext
     {
-        public RequestContext(string accessToken, Guid? sessionId, string clientId = null)
+        public RequestContext(string accessToken, Guid? sessionId)
         {
             AccessToken = accessToken;
             SessionId = sessionId;
-            ClientId = clientId;
         }
 
         public string AccessToken { get; }
         public Guid? SessionId { get; }
-        /// <summary>
-        /// The id of the MapView client that makes a map change (its clientId argument).
-        /// </summary>
-        public string ClientId { get; }
-
-        internal RequestContext WithClientId(string clientId) => new RequestContext(AccessToken, SessionId, clientId);
     }
 
     /// <summary>
