@@ -136,7 +136,7 @@ namespace Ixdalin.MapView.App
         /// </summary>
         private async Task LogoffAsync()
         {
-            var session = Session.Current as Session;
+            var session = Session.Current;
             if (session == null || !await session.CanLogoffAsync())
             {
                 return;

@@ -1,10 +1,10 @@
 /*
- * The identity server's answer to a sign-in or token renewal: the tokens, or the error.
+ * The identity server's answer to a sign-in: the access token, or the error.
  */
 namespace Ixdalin.MapView.Core.Authorization
 {
     /// <summary>
-    /// Result of a sign-in or token renewal.
+    /// Result of a sign-in.
     /// </summary>
     public class AmsLoginResult
     {
@@ -22,15 +22,5 @@ namespace Ixdalin.MapView.Core.Authorization
         /// The bearer token for the APIs.
         /// </summary>
         public string AccessToken { get; set; }
-
-        /// <summary>
-        /// Token for renewing the access token; null when renewal is not offered.
-        /// </summary>
-        public string RefreshToken { get; set; }
-
-        /// <summary>
-        /// Lifetime of the access token in seconds from its issue; 0 when it does not expire.
-        /// </summary>
-        public int ExpiresIn { get; set; }
     }
 }

@@ -12,7 +12,7 @@ namespace Ixdalin.MapView.Core.Authorization
     public interface IAccessTokenProvider : IDisposable
     {
         /// <summary>
-        /// Returns a valid access token, renewing it first when it has expired.
+        /// Returns the access token for the next API request.
         /// </summary>
         Task<string> GetAccessTokenAsync();
     }

@@ -1,6 +1,5 @@
 /*
- * Sign-in against the identity server (the authority): an OAuth2 password grant, and renewing
- * an access token with the refresh token that came with it.
+ * Sign-in against the identity server (the authority): an OAuth2 password grant.
  */
 using System.Threading.Tasks;
 
@@ -16,10 +15,5 @@ namespace Ixdalin.MapView.Core.Authorization
         /// </summary>
         Task<AmsLoginResult> ResourceOwnerLoginAsync(string authority, string clientId, string clientSecret,
             string userName, string password, string scope);
-
-        /// <summary>
-        /// Gets a new access token for a refresh token (refresh token grant).
-        /// </summary>
-        Task<AmsLoginResult> RefreshTokenAsync(string authority, string clientId, string clientSecret, string refreshToken);
     }
 }

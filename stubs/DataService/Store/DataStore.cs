@@ -70,21 +70,6 @@ namespace DataService
         public AccessEvent AccessEvent { get; }
     }
 
-    /// <summary>
-    /// Tokens issued by a sign-in.
-    /// </summary>
-    public sealed class SignInTokens
-    {
-        public SignInTokens(string accessToken, string refreshToken)
-        {
-            AccessToken = accessToken;
-            RefreshToken = refreshToken;
-        }
-
-        public string AccessToken { get; }
-        public string RefreshToken { get; }
-    }
-
     public sealed partial class DataStore
     {
         /// <summary>
@@ -107,7 +92,6 @@ namespace DataService
         private readonly List<DivisionInfo> _divisions;
         private readonly List<SeedUser> _users;
         private readonly Dictionary<string, SeedUser> _tokens = new Dictionary<string, SeedUser>();
-        private readonly Dictionary<string, SeedUser> _refreshTokens = new Dictionary<string, SeedUser>();
         private readonly List<VersionDocument> _versions;
         private readonly List<SeedCredentialHolder> _credentialHolders;
         private readonly List<AccessEvent> _accessEvents = new List<AccessEvent>();
@@ -157,10 +141,10 @@ namespace DataService
         public event EventHandler<AccessEventAddedEventArgs> AccessEventAdded;
 
         /// <summary>
-        /// Checks user name (case-insensitive) and password; returns a new access token and
-        /// refresh token for the user, or null when they do not match. Tokens do not expire.
+        /// Checks user name (case-insensitive) and password; returns a new access token for the
+        /// user, or null when they do not match. Tokens do not expire.
         /// </summary>
-        public SignInTokens SignIn(string userName, string password)
+        public string SignIn(string userName, string password)
         {
             lock (_sync)
             {
@@ -170,22 +154,9 @@ namespace DataService
                     return null;
                 }
 
-                var refreshToken = NewToken();
-                _refreshTokens[refreshToken] = user;
-                return IssueAccessToken(user, refreshToken);
-            }
-        }
-
-        /// <summary>
-        /// Issues a new access token for a refresh token from SignIn, or null for an unknown one.
-        /// </summary>
-        public SignInTokens Refresh(string refreshToken)
-        {
-            lock (_sync)
-            {
-                return refreshToken != null && _refreshTokens.TryGetValue(refreshToken, out var user)
-                    ? IssueAccessToken(user, refreshToken)
-                    : null;
+                var accessToken = NewToken();
+                _tokens[accessToken] = user;
+                return accessToken;
             }
         }
 
@@ -317,13 +288,6 @@ namespace DataService
         internal static T Copy<T>(T value)
         {
             return value == null ? default : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
-        }
-
-        private SignInTokens IssueAccessToken(SeedUser user, string refreshToken)
-        {
-            var accessToken = NewToken();
-            _tokens[accessToken] = user;
-            return new SignInTokens(accessToken, refreshToken);
         }
 
         private static string NewToken()
