@@ -1,14 +1,12 @@
 /*
  * Issue 10 (the frame): the error policies and the logoff, through the paths that load no WPF.
  * MapViewExceptionPolicy.HandleAsync shows its message through MessageBoxes (a WPF dialog), so
- * its classification is tested here and the rest of its path (message box, forced logoff once
- * until Reset) cannot run.
+ * only its classification is tested (in LogonTests) and the rest of its path (message box, forced
+ * logoff once until Reset) cannot run.
  */
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Ixdalin.MapView.Core;
 using Ixdalin.MapView.Core.Authorization;
@@ -17,8 +15,6 @@ using Ixdalin.MapView.Core.Desktop.Authorization;
 using Ixdalin.MapView.Core.Desktop.Policies;
 using Ixdalin.MapView.Core.Desktop.Properties;
 using Ixdalin.MapView.Core.Policies;
-using Microsoft.AspNetCore.SignalR;
-using Microsoft.Rest;
 using Xunit;
 
 namespace Ixdalin.MapView.Tests
@@ -82,17 +78,6 @@ namespace Ixdalin.MapView.Tests
     [Collection("Session")]
     public class FrameTests
     {
-        private static HttpOperationException Http(HttpStatusCode code) =>
-            new("status " + code) { Response = new HttpResponseMessageWrapper(new HttpResponseMessage(code), "") };
-
-        [Theory]
-        [InlineData(HttpStatusCode.Conflict, true)]
-        [InlineData(HttpStatusCode.RequestTimeout, false)]
-        public void ExceptionPolicy_TellsConflictsFromOtherErrors(HttpStatusCode code, bool conflict)
-        {
-            Assert.Equal(conflict, new MapViewExceptionPolicy(() => Task.CompletedTask).IsConcurrencyError(Http(code)));
-        }
-
         [Fact]
         public async Task MapViewPolicy_ReportsFailuresWithTheCallersMessage()
         {

@@ -143,14 +143,14 @@ namespace Ixdalin.MapView.Tests
             new("status " + code) { Response = new HttpResponseMessageWrapper(new HttpResponseMessage(code), "") };
 
         [Theory]
-        [InlineData("408", true)]
-        [InlineData("409", false)]
-        [InlineData("hub", true)]
-        [InlineData("inner socket", true)]
-        [InlineData("aggregated http", true)]
-        [InlineData("canceled", true)]
-        [InlineData("other", false)]
-        public void ExceptionPolicy_DetectsTransientErrorsAtAnyDepth(string kind, bool transient)
+        [InlineData("408", true, false)]
+        [InlineData("409", false, true)]
+        [InlineData("hub", true, false)]
+        [InlineData("inner socket", true, false)]
+        [InlineData("aggregated http", true, false)]
+        [InlineData("canceled", true, false)]
+        [InlineData("other", false, false)]
+        public void ExceptionPolicy_DetectsTransientErrorsAtAnyDepthAndConflicts(string kind, bool transient, bool conflict)
         {
             Exception ex = kind switch
             {
@@ -163,7 +163,9 @@ namespace Ixdalin.MapView.Tests
                 _ => new InvalidOperationException("x", new FormatException())
             };
 
-            Assert.Equal(transient, new MapViewExceptionPolicy(() => Task.CompletedTask).IsTransientError(ex));
+            var policy = new MapViewExceptionPolicy(() => Task.CompletedTask);
+            Assert.Equal(transient, policy.IsTransientError(ex));
+            Assert.Equal(conflict, policy.IsConcurrencyError(ex));
         }
     }
 }
