@@ -1010,6 +1010,14 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             sceneModel.Name = sceneInfo.Name;
             sceneModel.Description = sceneInfo.Description;
             sceneModel.SceneConcurrencyToken = sceneInfo.ConcurrencyToken;
+            if (sceneInfo.IsHome)
+            {
+                foreach (var scene in RootScene.Descendants())
+                {
+                    scene.IsHome = false;
+                }
+            }
+
             sceneModel.IsHome = sceneInfo.IsHome;
             sceneModel.ParentSceneId = newParent.SceneId;
 
