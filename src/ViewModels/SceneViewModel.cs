@@ -377,7 +377,8 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 sceneNode.ModuleId = mapItemViewModel.ModuleId;
                 sceneNode.ModuleNodeId = mapItemViewModel.ModuleNodeId;
                 sceneNode.SceneId = SceneId;
-                if (mapItemViewModel.Title == mapItemViewModel.MapElement.OriginalName)
+                // A link (module "Internal") has no module name to fall back on, so it keeps its own title.
+                if (mapItemViewModel.Title == mapItemViewModel.MapElement.OriginalName && mapItemViewModel.ModuleId != "Internal")
                 {
                     sceneNode.Name = "@useDefault";
                 }
