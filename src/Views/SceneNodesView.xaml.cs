@@ -1,18 +1,20 @@
 /*
  * Hosts the scene nodes view defined in XAML and exposes its DataContext as a SceneNodesViewModel,
- * which is null when another type is set. In edit mode a device can be dragged from the device
- * tree onto the map: a press records the start point in window coordinates, and moving past the
- * system's minimum drag distance starts a Link drag that carries a copy of the device's MapElement
- * under the "MapElement" format the map accepts. A tree's selection goes to its device list, and
- * a device's context menu is filled with its commands as it opens.
+ * which is null when another type is set.
+ * In edit mode a device can be dragged from the device tree onto the map: a press records the start
+ * point in window coordinates, and moving past the system's minimum drag distance starts a Link
+ * drag that carries a copy of the device's MapElement under the "MapElement" format the map
+ * accepts; the tree's group roots (category None) are not dragged. A tree's selection goes to its
+ * device list, and a device's context menu is filled with its commands as it opens.
  */
+using Ixdalin.MapView.Core.Desktop.ViewModels;
+using System.Windows.Controls;
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using Ixdalin.MapView.Core.Desktop.Extensions;
 using Ixdalin.MapView.Core.Desktop.SceneNodes;
-using Ixdalin.MapView.Core.Desktop.ViewModels;
+using Ixdalin.MapView.Core.SceneNodes;
 
 namespace Ixdalin.MapView.Core.Desktop.Views
 {
@@ -70,7 +72,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
             }
 
             var treeViewItem = ((DependencyObject)e.OriginalSource).FindAncestor<TreeViewItem>();
-            if (treeViewItem?.DataContext is not DeviceViewModel deviceViewModel)
+            if (treeViewItem?.DataContext is not DeviceViewModel deviceViewModel || deviceViewModel.Category == SceneNodeCategory.None)
             {
                 return;
             }
