@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Ixdalin.MapView.Client;
@@ -95,14 +96,14 @@ namespace Ixdalin.MapView.Tests
             Assert.All(versions, v => Assert.Equal(v.Version, VersionManager.Instance.GetVersion(v.Id, "Version")));
         }
 
+        /// <summary>
+        /// LogonViewModel counts a SecurityException as a bad password and delays the next try.
+        /// </summary>
         [Fact]
-        public async Task Logon_WithAWrongPassword_EndsInAnErrorAndNoSession()
+        public async Task Logon_WithAWrongPasswordOrUserNameSpelling_FailsWithASecurityException()
         {
-            var (options, login) = await SignInAsync("admin", "wrong");
-
-            Assert.True(login.IsError);
-            Assert.Throws<ArgumentException>(() => Session.Begin(options, Policies, login));
-            Assert.Null(Session.Current);
+            await Assert.ThrowsAsync<SecurityException>(() => SignInAsync("admin", "wrong"));
+            await Assert.ThrowsAsync<SecurityException>(() => SignInAsync("Admin", "admin"));
         }
 
         [Fact]

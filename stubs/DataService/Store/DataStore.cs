@@ -141,14 +141,14 @@ namespace DataService
         public event EventHandler<AccessEventAddedEventArgs> AccessEventAdded;
 
         /// <summary>
-        /// Checks user name (case-insensitive) and password; returns a new access token for the
+        /// Checks user name (exact spelling) and password; returns a new access token for the
         /// user, or null when they do not match. Tokens do not expire.
         /// </summary>
         public string SignIn(string userName, string password)
         {
             lock (_sync)
             {
-                var user = _users.FirstOrDefault(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
+                var user = _users.FirstOrDefault(u => u.UserName == userName);
                 if (user == null || user.Password != password)
                 {
                     return null;
