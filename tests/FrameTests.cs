@@ -2,12 +2,13 @@
  * Issue 10 (the frame): the error policies and the logoff, through the paths that load no WPF.
  * MapViewExceptionPolicy.HandleAsync shows its message through MessageBoxes (a WPF dialog), so
  * only its classification is tested (in LogonTests) and the rest of its path (message box, forced
- * logoff once until Reset) cannot run.
+ * logoff once until Reset) cannot run. FrameSession here signs the other tests' users on.
  */
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Ixdalin.MapView.Client;
 using Ixdalin.MapView.Core;
 using Ixdalin.MapView.Core.Authorization;
 using Ixdalin.MapView.Core.Constants;
@@ -20,31 +21,45 @@ using Xunit;
 namespace Ixdalin.MapView.Tests
 {
     /// <summary>
-    /// Signs a seeded user on through Session as LogonViewModel does, with the discovery's addresses.
+    /// Signs a seeded user on as LogonViewModel does (discovery, sign-in, Session), with options of
+    /// its own: DefaultOptionsProvider reads the Windows registry.
     /// </summary>
     internal static class FrameSession
     {
-        private sealed class Options : IModuleOptionsProvider
+        internal sealed class Options : IModuleOptionsProvider
         {
-            private readonly Dictionary<string, string> _values = new()
-            {
-                ["AuthorityUriAddress"] = "https://localhost:61802/identity",
-                ["AlarmsApiAddress"] = "https://localhost:61802/alarms",
-                ["MapViewApiUrAddress"] = "https://localhost:61802",
-            };
+            private readonly Dictionary<string, string> _values = new() { ["DiscoveryServiceAddress"] = "https://localhost:61802" };
 
             public string GetOptionValue(string name) => _values.TryGetValue(name, out var v) ? v : null;
 
             public void SetOptionValue(string name, string value) => _values[name] = value;
         }
 
+        /// <summary>
+        /// LogonViewModel.DoDiscovery and the sign-in that follows it.
+        /// </summary>
+        public static async Task<(Options Options, AmsLoginResult Login)> SignInAsync(string user, string password)
+        {
+            var options = new Options();
+            options.SetOptionValue("UserName", user);
+            string discoveryAddress = options.GetOptionValue("DiscoveryServiceAddress");
+            using (IMapViewClient client = await new MapViewClientFactory().CreateAsync(new Uri(discoveryAddress)))
+            {
+                var document = await client.Discovery.GetAsync();
+                options.SetOptionValue("AuthorityUriAddress", document.AuthorityUrl);
+                options.SetOptionValue("AlarmsApiAddress", document.AlarmsApiUrl);
+                options.SetOptionValue("MapViewApiUrAddress", discoveryAddress);
+            }
+
+            var login = await new AmsLoginClient().ResourceOwnerLoginAsync(options.GetOptionValue("AuthorityUriAddress"),
+                "MapViewDesktopApp", null, user, password, MapViewConstants.RequiredScopes);
+            return (options, login);
+        }
+
         public static async Task<ISession> LogonAsync(string user)
         {
             Session.End();
-            var options = new Options();
-            options.SetOptionValue("UserName", user);
-            var login = await new AmsLoginClient().ResourceOwnerLoginAsync(options.GetOptionValue("AuthorityUriAddress"),
-                "MapViewDesktopApp", null, user, user, MapViewConstants.RequiredScopes);
+            var (options, login) = await SignInAsync(user, user);
             var session = Session.Begin(options, Array.Empty<IAuthorizationPolicy>(), login);
             await session.LogonAsync();
             return session;
@@ -56,13 +71,13 @@ namespace Ixdalin.MapView.Tests
     /// </summary>
     internal sealed class RecordingExceptionPolicy : IExceptionPolicy
     {
-        public readonly MapViewExceptionPolicy Rules = new(() => Task.CompletedTask);
+        private readonly MapViewExceptionPolicy _rules = new(() => Task.CompletedTask);
         public readonly List<(Exception Exception, string Message)> Handled = new();
         public bool Handles { get; set; } = true;
 
         public bool CanHandle(Exception exception) => Handles;
 
-        public bool IsTransientError(Exception exception) => Rules.IsTransientError(exception);
+        public bool IsTransientError(Exception exception) => _rules.IsTransientError(exception);
 
         public Task HandleAsync(Exception exception, string userFriendlyMessage)
         {

@@ -3,11 +3,10 @@
  * Session.Begin, LogonAsync) against the in-process stand-in, with the app's eight authorization
  * policies; then the rules the logon rests on: the policies' claim checks, the exception policy's
  * transient-error detection and Session's one-session-at-a-time rule. LogonViewModel itself runs
- * on WPF (timers, resources) and DefaultOptionsProvider reads the Windows registry, so the test
- * drives the same calls with options of its own.
+ * on WPF (timers, resources) and DefaultOptionsProvider reads the Windows registry, so the tests
+ * drive the same calls through FrameSession (FrameTests.cs) with options of its own.
  */
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -15,10 +14,7 @@ using System.Net.Sockets;
 using System.Security;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using Ixdalin.MapView.Client;
-using Ixdalin.MapView.Core;
 using Ixdalin.MapView.Core.Authorization;
-using Ixdalin.MapView.Core.Constants;
 using Ixdalin.MapView.Core.Desktop.Authorization;
 using Ixdalin.MapView.Core.Desktop.Authorization.Policies;
 using Ixdalin.MapView.Core.Desktop.Manager;
@@ -33,56 +29,24 @@ namespace Ixdalin.MapView.Tests
     [Collection("Session")]
     public class LogonTests : IDisposable
     {
-        private const string Claim = "http://boschsecurity.com/claims/";
-
-        private static readonly IAuthorizationPolicy[] Policies =
+        private static readonly IAuthorizationPolicy[] _policies =
         {
             new AlarmsAuthorizationPolicy(), new CanHandleAlarmsAuthorizationPolicy(), new CanChangeMapsAuthorizationPolicy(),
             new CanViewMapsAuthorizationPolicy(), new ConfigAlarmAuthorizationPolicy(), new DivisionsAuthorizationPolicy(),
             new OnlineSwipeAuthorizationPolicy(), new ViewAlarmsChangeLogAuthorizationPolicy()
         };
 
-        private sealed class Options : IModuleOptionsProvider
-        {
-            private readonly Dictionary<string, string> _values = new() { ["DiscoveryServiceAddress"] = "https://localhost:61802" };
-
-            public string GetOptionValue(string name) => _values.TryGetValue(name, out var v) ? v : null;
-
-            public void SetOptionValue(string name, string value) => _values[name] = value;
-        }
-
         public LogonTests() => Session.End();
 
         public void Dispose() => Session.End();
-
-        /// <summary>
-        /// LogonViewModel.DoDiscovery and the sign-in that follows it.
-        /// </summary>
-        private static async Task<(Options Options, AmsLoginResult Login)> SignInAsync(string user, string password)
-        {
-            var options = new Options();
-            options.SetOptionValue("UserName", user);
-            string discoveryAddress = options.GetOptionValue("DiscoveryServiceAddress");
-            using (IMapViewClient client = await new MapViewClientFactory().CreateAsync(new Uri(discoveryAddress)))
-            {
-                var document = await client.Discovery.GetAsync();
-                options.SetOptionValue("AuthorityUriAddress", document.AuthorityUrl);
-                options.SetOptionValue("AlarmsApiAddress", document.AlarmsApiUrl);
-                options.SetOptionValue("MapViewApiUrAddress", discoveryAddress);
-            }
-
-            var login = await new AmsLoginClient().ResourceOwnerLoginAsync(options.GetOptionValue("AuthorityUriAddress"),
-                "MapViewDesktopApp", null, user, password, MapViewConstants.RequiredScopes);
-            return (options, login);
-        }
 
         [Theory]
         [InlineData("admin", "Alarms CanHandleAlarms CanChangeMaps CanViewMaps ConfigAlarms Divisions OnlineSwipe ViewAlarmsChangeLog", true)]
         [InlineData("viewer", "CanViewMaps Divisions", false)]
         public async Task Logon_BringsClaimsDivisionsAndVersionsIntoTheSession(string user, string authorized, bool northWing)
         {
-            var (options, login) = await SignInAsync(user, user);
-            ISession session = Session.Begin(options, Policies, login);
+            var (options, login) = await FrameSession.SignInAsync(user, user);
+            ISession session = Session.Begin(options, _policies, login);
             VersionManager.Instance.AddVersion("MapView", "Version", "stale");
             await session.LogonAsync();
 
@@ -102,21 +66,21 @@ namespace Ixdalin.MapView.Tests
         [Fact]
         public async Task Logon_WithAWrongPasswordOrUserNameSpelling_FailsWithASecurityException()
         {
-            await Assert.ThrowsAsync<SecurityException>(() => SignInAsync("admin", "wrong"));
-            await Assert.ThrowsAsync<SecurityException>(() => SignInAsync("Admin", "admin"));
+            await Assert.ThrowsAsync<SecurityException>(() => FrameSession.SignInAsync("admin", "wrong"));
+            await Assert.ThrowsAsync<SecurityException>(() => FrameSession.SignInAsync("Admin", "admin"));
         }
 
         [Fact]
         public async Task Session_AllowsOneAtATime_AndDisposeMakesRoomForTheNext()
         {
-            var (options, login) = await SignInAsync("guard", "guard");
-            var first = (Session)Session.Begin(options, Policies, login);
+            var (options, login) = await FrameSession.SignInAsync("guard", "guard");
+            var first = (Session)Session.Begin(options, _policies, login);
 
-            Assert.Throws<InvalidOperationException>(() => Session.Begin(options, Policies, login));
+            Assert.Throws<InvalidOperationException>(() => Session.Begin(options, _policies, login));
             first.Dispose();
             Assert.Null(Session.Current);
 
-            var second = Session.Begin(options, Policies, login);
+            var second = Session.Begin(options, _policies, login);
             Assert.Same(second, Session.Current);
             Session.End();
             Assert.Null(Session.Current);
@@ -133,11 +97,15 @@ namespace Ixdalin.MapView.Tests
         [InlineData(typeof(AlarmsAuthorizationPolicy), "configalarms", "TRUE", true)]
         [InlineData(typeof(CanHandleAlarmsAuthorizationPolicy), "configalarms", "True", false)]
         [InlineData(typeof(CanHandleAlarmsAuthorizationPolicy), "alarmcategorywarning", "true", true)]
-        public void Policies_GrantOnlyTheirOwnClaimWithItsValueRule(Type policyType, string claim, string value, bool expected)
+        public async Task Policies_GrantOnlyTheirOwnClaimWithItsValueRule(Type policyType, string claim, string value, bool expected)
         {
+            // The claim types share one prefix: that of the claim ISession.UserId reads.
+            var session = await FrameSession.LogonAsync("viewer");
+            var userIdType = session.ClaimsIdentity.Claims.Single(c => c.Value == session.UserId).Type;
             var policy = (IAuthorizationPolicy)Activator.CreateInstance(policyType);
 
-            Assert.Equal(expected, policy.IsAuthorized(new ClaimsIdentity(new[] { new Claim(Claim + claim, value) })));
+            var type = userIdType[..(userIdType.LastIndexOf('/') + 1)] + claim;
+            Assert.Equal(expected, policy.IsAuthorized(new ClaimsIdentity(new[] { new Claim(type, value) })));
         }
 
         private static HttpOperationException Http(HttpStatusCode code) =>

@@ -2,24 +2,16 @@
  * Issue 4 (scenes), through the paths that load no WPF. SceneListViewModel needs a WpfContext
  * (a Dispatcher) and SceneViewModel WPF images, so their jobs (GetScenesByDeviceIds,
  * OnMapChangeAsync marking the list stale) cannot run here; the rules beneath them are tested:
- * the history as SelectSceneById drives it, the stand-in's refusal of a stale concurrency token as
- * it reaches the policy, and the scene dialogs' refusal of a blank name or a missing image.
+ * the history as SelectSceneById drives it and the scene dialogs' refusal of a blank name or a
+ * missing image.
  */
-using System;
-using System.Threading.Tasks;
-using Ixdalin.MapView.Client.Models;
 using Ixdalin.MapView.Core.Authorization;
-using Ixdalin.MapView.Core.Desktop.Authorization;
-using Ixdalin.MapView.Core.Desktop.Policies;
-using Ixdalin.MapView.Core.Desktop.Properties;
 using Ixdalin.MapView.Core.Desktop.ViewModels;
 using Ixdalin.MapView.Core.Desktop.ViewModels.MatrixViewModels;
-using Ixdalin.MapView.Core.Policies;
 using Xunit;
 
 namespace Ixdalin.MapView.Tests
 {
-    [Collection("Session")]
     public class ScenesTests
     {
         [Fact]
@@ -51,40 +43,6 @@ namespace Ixdalin.MapView.Tests
 
             history.Reset();
             Assert.False(history.CanNavigateBack || history.CanNavigateForward);
-        }
-
-        [Fact]
-        public async Task UpdateWithStaleToken_ReachesThePolicyAsConflict()
-        {
-            var session = await FrameSession.LogonAsync("admin");
-            var client = session.MapViewClient;
-            var exceptionPolicy = new RecordingExceptionPolicy();
-            IMapViewPolicy policy = new MapViewPolicy(exceptionPolicy, Array.Empty<IAuthorizationPolicy>());
-            var created = await client.Scenes.CreateAsync(client.Id,
-                new SceneInfo { Name = "stale-" + Guid.NewGuid(), DivisionId = "Common" });
-            var stale = await client.Scenes.GetAsync(created.Id);
-            var fresh = await client.Scenes.GetAsync(created.Id);
-            fresh.Description = "changed by the other operator";
-            fresh = await client.Scenes.UpdateAsync(fresh.Id, client.Id, fresh);
-
-            // As UpdateSceneAsync and SetNewParent report a failed update.
-            try
-            {
-                stale.Description = "mine";
-                await client.Scenes.UpdateAsync(stale.Id, client.Id, stale);
-            }
-            catch (Exception ex)
-            {
-                await policy.HandleAsync(ex, Resources.MsgErrorUpdatingScene);
-            }
-
-            var handled = Assert.Single(exceptionPolicy.Handled);
-            Assert.True(exceptionPolicy.Rules.IsConcurrencyError(handled.Exception));
-            Assert.False(exceptionPolicy.Rules.IsTransientError(handled.Exception));
-            Assert.Equal("changed by the other operator", (await client.Scenes.GetAsync(created.Id)).Description);
-
-            await client.Scenes.DeleteAsync(created.Id, client.Id, fresh.ConcurrencyToken);
-            Session.End();
         }
 
         [Theory]

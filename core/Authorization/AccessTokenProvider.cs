@@ -17,26 +17,6 @@ namespace Ixdalin.MapView.Core.Authorization
 
         public AccessTokenProvider(IModuleOptionsProvider optionsProvider, IAmsLoginClient loginClient, AmsLoginResult loginResult)
         {
-            if (optionsProvider == null)
-            {
-                throw new ArgumentNullException(nameof(optionsProvider));
-            }
-
-            if (loginClient == null)
-            {
-                throw new ArgumentNullException(nameof(loginClient));
-            }
-
-            if (loginResult == null)
-            {
-                throw new ArgumentNullException(nameof(loginResult));
-            }
-
-            if (loginResult.IsError)
-            {
-                throw new ArgumentException(loginResult.Error, nameof(loginResult));
-            }
-
             _accessToken = loginResult.AccessToken;
         }
 

@@ -15,7 +15,7 @@ namespace Ixdalin.MapView.Core.Policies
         /// <summary>
         /// The Polly context key the execution policy reads the user message from.
         /// </summary>
-        public const string UserFriendlyMessageKey = "UserFriendlyMessage";
+        private const string UserFriendlyMessageKey = "UserFriendlyMessage";
 
         /// <summary>
         /// Runs the action under the execution policy. A failure the exception policy can handle
