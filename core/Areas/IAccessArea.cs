@@ -13,10 +13,8 @@ namespace Ixdalin.MapView.Core.Areas
     {
         string Id { get; }
         string ParentId { get; }
-        string ModuleId { get; }
         string Name { get; }
         string TypeName { get; }
-        string Description { get; }
 
         /// <summary>
         /// Ids of the readers leading into the area.

@@ -80,7 +80,7 @@ namespace Ixdalin.Alarms.Client.Models
     }
 
     /// <summary>
-    /// Raises the rule's alarm for an event type of a domain; no EventSourceIds means any source.
+    /// Raises the rule's alarm for an event type of a domain.
     /// </summary>
     public class AlarmEventTriggerModel
     {

@@ -16,7 +16,7 @@ namespace DataService.Channels
     {
         private readonly Func<Task<string>> _accessTokenProvider;
 
-        /// <param name="accessTokenProvider">Token of this connection's session; null delivers every change.</param>
+        /// <param name="accessTokenProvider">Token of this connection's session.</param>
         public MapNotificationChannel(Func<Task<string>> accessTokenProvider)
         {
             _accessTokenProvider = accessTokenProvider;
@@ -35,8 +35,7 @@ namespace DataService.Channels
 
         private async Task DeliverAsync(MapEntityChangedEventArgs change, Func<MapChangeNotification, Task> onChange)
         {
-            var ownToken = _accessTokenProvider == null ? null : await _accessTokenProvider().ConfigureAwait(false);
-            if (ownToken != null && ownToken == change.AccessToken)
+            if (await _accessTokenProvider().ConfigureAwait(false) == change.AccessToken)
             {
                 return;
             }

@@ -30,7 +30,7 @@ namespace DataService
         }
 
         /// <summary>
-        /// How the API reports a state (the library reads Active as unhandled, New as accepted).
+        /// How the API reports a state.
         /// </summary>
         private static AlarmStatus ToApiStatus(AlarmState state)
         {
@@ -198,9 +198,7 @@ namespace DataService
                 foreach (var trigger in command.EventTriggers ?? new List<AlarmEventTriggerModel>())
                 {
                     rule.EventTriggers.Remove(rule.EventTriggers.FirstOrDefault(t => SameEventType(t, trigger)));
-                    var copy = Copy(trigger);
-                    copy.EventSourceIds ??= new List<string>();
-                    rule.EventTriggers.Add(copy);
+                    rule.EventTriggers.Add(Copy(trigger));
                 }
             }
         }
@@ -280,13 +278,6 @@ namespace DataService
             SetState(alarm, AlarmState.Unhandled, SystemUserName, now);
             _alarms.Add(alarm);
             return alarm;
-        }
-
-        private static bool TriggerHolds(AlarmEventTriggerModel trigger, string domainId, string eventTypeId, string deviceId)
-        {
-            return trigger.EventDomainId == domainId
-                   && trigger.EventTypeId == eventTypeId
-                   && (trigger.EventSourceIds == null || trigger.EventSourceIds.Count == 0 || trigger.EventSourceIds.Contains(deviceId));
         }
 
         private static bool SameEventType(AlarmEventTriggerModel a, AlarmEventTriggerModel b)

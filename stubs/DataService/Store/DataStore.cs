@@ -164,8 +164,8 @@ namespace DataService
         /// Intake for the device modules: a device reported an event. When the access domain
         /// reports a credential presented at a door or reader (credentialHolderId given), an
         /// access event is recorded. Every alarm rule with a trigger on this domain and event
-        /// type (and this device, when the trigger lists sources) raises an alarm of its category,
-        /// named eventName (or the rule name), with the device as source.
+        /// type raises an alarm of its category, named eventName (or the rule name), with the
+        /// device as source.
         /// </summary>
         public void ReportEvent(string eventTypeId, string domainId, string deviceId, string deviceName,
             string eventName = null, string credentialHolderId = null)
@@ -187,7 +187,7 @@ namespace DataService
                     accessEvent = Copy(accessEvent);
                 }
 
-                foreach (var rule in _rules.Where(r => r.EventTriggers != null && r.EventTriggers.Any(t => TriggerHolds(t, domainId, eventTypeId, deviceId))))
+                foreach (var rule in _rules.Where(r => r.EventTriggers != null && r.EventTriggers.Any(t => t.EventDomainId == domainId && t.EventTypeId == eventTypeId)))
                 {
                     var alarm = RaiseAlarm(now, eventName ?? rule.Name, rule.AlarmCategory, deviceId, deviceName);
                     alarmChanges.Add(new AlarmChangedEventArgs(alarm.Id, AlarmChangeAction.AlarmCreated, null));
