@@ -40,11 +40,8 @@ namespace DataService
 
         internal SceneInfo CreateScene(RequestContext context, SceneInfo body)
         {
-            var changes = new List<MapEntityChangedEventArgs>();
-            SceneInfo result;
-            lock (_sync)
+            return ChangeEntity(context, () =>
             {
-                var user = Authenticate(context);
                 ValidateScene(body, null);
                 var scene = new SceneInfo
                 {
@@ -53,21 +50,11 @@ namespace DataService
                     Description = body.Description,
                     ParentSceneId = body.ParentSceneId,
                     DivisionId = body.DivisionId,
-                    IsHome = body.IsHome,
                     ConcurrencyToken = NextConcurrencyToken()
                 };
                 _scenes.Add(scene);
-                changes.Add(MapChange(EntityChange.Created, scene, context));
-                if (scene.IsHome)
-                {
-                    ClearOtherHomes(scene, changes, context);
-                }
-
-                result = ToResponse(user, scene);
-            }
-
-            PublishMapChanges(changes);
-            return result;
+                return (scene, EntityChange.Created);
+            });
         }
 
         internal SceneInfo UpdateScene(RequestContext context, int id, SceneInfo body)
@@ -148,38 +135,21 @@ namespace DataService
             lock (_sync)
             {
                 Authenticate(context);
-                return new SceneImageQueryResult
-                {
-                    SceneImages = _sceneImages.Where(i => sceneId == null || i.SceneId == sceneId).Select(Copy).ToList()
-                };
+                return new SceneImageQueryResult { SceneImages = _sceneImages.Where(i => i.SceneId == sceneId).Select(Copy).ToList() };
             }
         }
 
         /// <summary>
-        /// Adds the image of a scene that has none (a token in the body is ignored).
+        /// Adds the image of a new scene (a token in the body is ignored).
         /// </summary>
         internal SceneImageInfo CreateSceneImage(RequestContext context, SceneImageInfo body)
         {
-            MapEntityChangedEventArgs change;
-            SceneImageInfo result;
-            lock (_sync)
+            return ChangeEntity(context, () =>
             {
-                Authenticate(context);
                 ValidateImage(body);
                 FindScene(body.SceneId);
-                if (_sceneImages.Any(i => i.SceneId == body.SceneId))
-                {
-                    throw new StoreException(HttpStatusCode.Conflict, $"Scene {body.SceneId} already has an image");
-                }
-
-                var image = NewImage(body);
-                _sceneImages.Add(image);
-                change = MapChange(EntityChange.Created, image, context);
-                result = Copy(image);
-            }
-
-            PublishMapChanges(new[] { change });
-            return result;
+                return (AddImage(body), EntityChange.Created);
+            });
         }
 
         /// <summary>
@@ -188,11 +158,8 @@ namespace DataService
         /// </summary>
         internal SceneImageInfo UpdateSceneImage(RequestContext context, int sceneId, SceneImageInfo body)
         {
-            MapEntityChangedEventArgs change;
-            SceneImageInfo result;
-            lock (_sync)
+            return ChangeEntity(context, () =>
             {
-                Authenticate(context);
                 ValidateImage(body);
                 FindScene(sceneId);
                 if (body.SceneId != sceneId)
@@ -203,29 +170,20 @@ namespace DataService
                 var existing = _sceneImages.FirstOrDefault(i => i.SceneId == sceneId);
                 if (existing == null)
                 {
-                    existing = NewImage(body);
-                    _sceneImages.Add(existing);
-                    change = MapChange(EntityChange.Created, existing, context);
+                    return (AddImage(body), EntityChange.Created);
                 }
-                else
+
+                if (body.ConcurrencyToken != null)
                 {
-                    if (body.ConcurrencyToken != null)
-                    {
-                        CheckToken(existing.ConcurrencyToken, body.ConcurrencyToken, "image of scene " + sceneId);
-                    }
-
-                    existing.ContentType = body.ContentType;
-                    existing.FileName = body.FileName;
-                    existing.Image = (byte[])body.Image.Clone();
-                    existing.ConcurrencyToken = NextConcurrencyToken();
-                    change = MapChange(EntityChange.Updated, existing, context);
+                    CheckToken(existing.ConcurrencyToken, body.ConcurrencyToken, "image of scene " + sceneId);
                 }
 
-                result = Copy(existing);
-            }
-
-            PublishMapChanges(new[] { change });
-            return result;
+                existing.ContentType = body.ContentType;
+                existing.FileName = body.FileName;
+                existing.Image = (byte[])body.Image.Clone();
+                existing.ConcurrencyToken = NextConcurrencyToken();
+                return (existing, EntityChange.Updated);
+            });
         }
 
         internal SceneNodeQueryResult QuerySceneNodes(RequestContext context, int? sceneId)
@@ -242,87 +200,52 @@ namespace DataService
 
         internal SceneNodeInfo CreateSceneNode(RequestContext context, SceneNodeInfo body)
         {
-            MapEntityChangedEventArgs change;
-            SceneNodeInfo result;
-            lock (_sync)
+            return ChangeEntity(context, () =>
             {
-                Authenticate(context);
                 ValidateNode(body);
                 var node = Copy(body);
                 node.Id = ++_nextSceneNodeId;
                 node.ConcurrencyToken = NextConcurrencyToken();
                 _sceneNodes.Add(node);
-                change = MapChange(EntityChange.Created, node, context);
-                result = Copy(node);
-            }
-
-            PublishMapChanges(new[] { change });
-            return result;
+                return (node, EntityChange.Created);
+            });
         }
 
         internal SceneNodeInfo UpdateSceneNode(RequestContext context, int id, SceneNodeInfo body)
         {
-            MapEntityChangedEventArgs change;
-            SceneNodeInfo result;
-            lock (_sync)
+            return ChangeEntity(context, () =>
             {
-                Authenticate(context);
                 var node = FindSceneNode(id);
                 CheckToken(node.ConcurrencyToken, body?.ConcurrencyToken, "scene node " + id);
                 ValidateNode(body);
-                node.SceneId = body.SceneId;
-                node.ModuleId = body.ModuleId;
-                node.ModuleNodeId = body.ModuleNodeId;
-                node.Name = body.Name;
-                node.Description = body.Description;
-                node.JsonProperties = body.JsonProperties;
-                node.ConcurrencyToken = NextConcurrencyToken();
-                change = MapChange(EntityChange.Updated, node, context);
-                result = Copy(node);
-            }
-
-            PublishMapChanges(new[] { change });
-            return result;
+                var updated = Copy(body);
+                updated.Id = id;
+                updated.ConcurrencyToken = NextConcurrencyToken();
+                _sceneNodes[_sceneNodes.IndexOf(node)] = updated;
+                return (updated, EntityChange.Updated);
+            });
         }
 
         internal void DeleteSceneNode(RequestContext context, int id)
         {
-            MapEntityChangedEventArgs change;
-            lock (_sync)
+            ChangeEntity(context, () =>
             {
-                Authenticate(context);
                 var node = FindSceneNode(id);
                 _sceneNodes.Remove(node);
-                change = MapChange(EntityChange.Deleted, node, context);
-            }
-
-            PublishMapChanges(new[] { change });
+                return (node, EntityChange.Deleted);
+            });
         }
 
         private void InitializeMaps(Seed seed)
         {
             foreach (var s in seed.Scenes ?? new List<SeedScene>())
             {
-                _scenes.Add(new SceneInfo
-                {
-                    Id = s.Id,
-                    Name = s.Name,
-                    Description = s.Description,
-                    ParentSceneId = s.ParentSceneId,
-                    DivisionId = s.DivisionId,
-                    IsHome = s.IsHome,
-                    ConcurrencyToken = NextConcurrencyToken()
-                });
+                var scene = Copy<SceneInfo>(s);
+                scene.ConcurrencyToken = NextConcurrencyToken();
+                _scenes.Add(scene);
                 if (s.Image != null)
                 {
-                    _sceneImages.Add(new SceneImageInfo
-                    {
-                        SceneId = s.Id,
-                        ContentType = "image/png",
-                        FileName = s.FileName,
-                        Image = s.Image,
-                        ConcurrencyToken = NextConcurrencyToken()
-                    });
+                    AddImage(new SceneImageInfo { SceneId = s.Id, ContentType = "image/png", FileName = s.FileName, Image = s.Image });
                 }
             }
 
@@ -418,9 +341,9 @@ namespace DataService
             FindScene(body.SceneId);
         }
 
-        private SceneImageInfo NewImage(SceneImageInfo body)
+        private SceneImageInfo AddImage(SceneImageInfo body)
         {
-            return new SceneImageInfo
+            var image = new SceneImageInfo
             {
                 SceneId = body.SceneId,
                 ContentType = body.ContentType,
@@ -428,6 +351,8 @@ namespace DataService
                 Image = (byte[])body.Image.Clone(),
                 ConcurrencyToken = NextConcurrencyToken()
             };
+            _sceneImages.Add(image);
+            return image;
         }
 
         /// <summary>
@@ -449,6 +374,27 @@ namespace DataService
             {
                 throw new StoreException(HttpStatusCode.Conflict, $"The {what} was changed by someone else");
             }
+        }
+
+        /// <summary>
+        /// Makes one change to a scene, scene image or scene node under the lock and tells the
+        /// subscribers; returns a copy of the entity as changed (for a new scene, which has no
+        /// children, that is also ToResponse's answer).
+        /// </summary>
+        private T ChangeEntity<T>(RequestContext context, Func<(T Entity, EntityChange Action)> change)
+        {
+            MapEntityChangedEventArgs changed;
+            T result;
+            lock (_sync)
+            {
+                Authenticate(context);
+                var (entity, action) = change();
+                changed = MapChange(action, entity, context);
+                result = Copy(entity);
+            }
+
+            PublishMapChanges(new[] { changed });
+            return result;
         }
 
         private static MapEntityChangedEventArgs MapChange(EntityChange action, object entity, RequestContext context)

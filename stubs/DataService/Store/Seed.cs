@@ -40,14 +40,8 @@ namespace DataService
         public List<string> AccessEventDeviceIds { get; set; }
     }
 
-    internal sealed class SeedScene
+    internal sealed class SeedScene : SceneInfo
     {
-        public int Id { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public int? ParentSceneId { get; set; }
-        public string DivisionId { get; set; }
-        public bool IsHome { get; set; }
         public string FileName { get; set; }
         public byte[] Image { get; set; }
     }
