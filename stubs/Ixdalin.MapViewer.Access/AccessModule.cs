@@ -18,9 +18,8 @@ using Serilog;
 
 namespace Ixdalin.MapViewer.Access
 {
-    internal sealed class AccessModule : ModuleBase, IMapViewerModule, IAccessAreasProvider
+    internal sealed class AccessModule : ModuleBase<AccessSystem>, IMapViewerModule, IAccessAreasProvider
     {
-        private readonly AccessSystem _system;
         private readonly CallbackList<Func<string, int, Task>> _countCallbacks = new CallbackList<Func<string, int, Task>>();
 
         /// <summary>
@@ -29,16 +28,14 @@ namespace Ixdalin.MapViewer.Access
         public AccessModule(ILogger logger)
             : base(logger, new Guid("7999AFFD-E03F-46A9-9F7E-AF743ED7AB9C"), "Access", AccessSystem.Instance)
         {
-            _system = AccessSystem.Instance;
         }
 
         protected override string Serving => $"{_system.Devices.Count} devices";
 
         public override Task<IEnumerable<ISceneNode>> GetAllAsync()
         {
-            string moduleId = ModuleId.ToString();
             IEnumerable<ISceneNode> nodes = _system.Devices
-                .Select(d => new SceneNode(d.Id, d.ParentId, moduleId, d.Name, d.TypeId, d.TypeName, d.DeviceFamily, string.Empty, d.Category,
+                .Select(d => new SceneNode(d.Id, d.ParentId, ModuleId.ToString(), d.Name, d.TypeId, d.TypeName, d.DeviceFamily, string.Empty, d.Category,
                     _system.GetCommands(d.Id).ToArray()))
                 .ToList();
             return Task.FromResult(nodes);

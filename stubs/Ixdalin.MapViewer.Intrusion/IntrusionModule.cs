@@ -21,7 +21,7 @@ using Serilog;
 
 namespace Ixdalin.MapViewer.Intrusion
 {
-    internal sealed class IntrusionModule : ModuleBase, IMapViewerModule, IIntrusionAreasProvider
+    internal sealed class IntrusionModule : ModuleBase<IntrusionSystem>, IMapViewerModule, IIntrusionAreasProvider
     {
         /// <summary>
         /// The scene node type of an intrusion area, which the device tree offers to locate in the
@@ -29,7 +29,6 @@ namespace Ixdalin.MapViewer.Intrusion
         /// </summary>
         internal const string AreaTypeId = "IArea";
 
-        private readonly IntrusionSystem _system;
         private readonly CallbackList<Func<string, AreaArmingStates, Task>> _armingCallbacks = new CallbackList<Func<string, AreaArmingStates, Task>>();
         private readonly CallbackList<Func<string, bool, Task>> _readyCallbacks = new CallbackList<Func<string, bool, Task>>();
 
@@ -39,7 +38,6 @@ namespace Ixdalin.MapViewer.Intrusion
         public IntrusionModule(ILogger logger)
             : base(logger, new Guid("6373F1C2-6515-43DA-BA98-98F19490418C"), "Intrusion", IntrusionSystem.Instance)
         {
-            _system = IntrusionSystem.Instance;
         }
 
         protected override string Serving => $"panel {_system.Panel.Name}";

@@ -1,9 +1,9 @@
 /*
  * Part of the plug-in module stand-ins (access-control and intrusion modules): what both modules do
- * alike. It serves the system's commands and event types, the states as visuals, and carries out a
- * command away from the caller's thread. It needs a session to work. It does not implement
- * IMapViewerModule itself, since the extension manager would try to create it: each module class
- * adds that interface and its areas provider.
+ * alike. It holds the module's system, serves the system's commands and event types, the states as
+ * visuals, and carries out a command away from the caller's thread. It needs a session to work. It
+ * does not implement IMapViewerModule itself, since the extension manager would try to create it:
+ * each module class adds that interface and its areas provider.
  */
 using System;
 using System.Collections.Generic;
@@ -22,12 +22,13 @@ using Serilog;
 
 namespace Ixdalin.MapViewer.Common
 {
-    internal abstract class ModuleBase : ISceneNodeProvider, ICommandProvider, ICommandBroker, IEventsProvider
+    internal abstract class ModuleBase<TSystem> : ISceneNodeProvider, ICommandProvider, ICommandBroker, IEventsProvider
+        where TSystem : ModuleSystem
     {
-        private readonly ModuleSystem _system;
+        protected readonly TSystem _system;
         private readonly VisualProvider _visualProvider;
 
-        protected ModuleBase(ILogger logger, Guid moduleId, string moduleName, ModuleSystem system)
+        protected ModuleBase(ILogger logger, Guid moduleId, string moduleName, TSystem system)
         {
             Logger = (logger ?? Log.Logger).ForContext(GetType());
             ModuleId = moduleId;
