@@ -117,7 +117,6 @@ namespace Ixdalin.MapView.App
             _editorView = new EditorView { DataContext = _editor, LogoffCommand = new RelayAsyncCommand(LogoffAsync) };
 
             _window = new MainWindow();
-            _window.SnackbarHost.MessageQueue = snackbarQueue;
             _window.MainContent.Content = _logonView;
             MainWindow = _window;
             _window.Show();

@@ -1,6 +1,6 @@
 /*
- * The program's window: the two dialog hosts the library opens its dialogs in, the snackbar for
- * short messages, and the content area that shows the logon screen or the editor.
+ * The program's window: the two dialog hosts the library opens its dialogs in and the content
+ * area that shows the logon screen or the editor.
  */
 using System.Windows;
 
