@@ -14,9 +14,9 @@ namespace Ixdalin.MapView.Core
     /// </summary>
     public class MapRenderContext : BindableBase
     {
-        private static readonly Tuple<double, double> NoOffset = new Tuple<double, double>(0, 0);
+        private static readonly Tuple<double, double> _noOffset = new Tuple<double, double>(0, 0);
 
-        private Tuple<double, double> _offset = NoOffset;
+        private Tuple<double, double> _offset = _noOffset;
         private double _scale = 1.0;
         private Size _mapSizePixel;
 
@@ -27,7 +27,7 @@ namespace Ixdalin.MapView.Core
         public Tuple<double, double> Offset
         {
             get => _offset;
-            set => SetProperty(ref _offset, value ?? NoOffset);
+            set => SetProperty(ref _offset, value ?? _noOffset);
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Ixdalin.MapView.Core.Desktop.Adorner
         /// <summary>
         /// The adorner currently shown for an element.
         /// </summary>
-        private static readonly DependencyProperty InstanceProperty = DependencyProperty.RegisterAttached(
+        private static readonly DependencyProperty _instanceProperty = DependencyProperty.RegisterAttached(
             "Instance", typeof(SmartAdorner), typeof(SmartAdorner));
 
         private readonly FrameworkElement _content;
@@ -82,10 +82,10 @@ namespace Ixdalin.MapView.Core.Desktop.Adorner
         /// </summary>
         private static void Update(FrameworkElement element)
         {
-            if (element.GetValue(InstanceProperty) is SmartAdorner shown)
+            if (element.GetValue(_instanceProperty) is SmartAdorner shown)
             {
                 (VisualTreeHelper.GetParent(shown) as AdornerLayer)?.Remove(shown);
-                element.ClearValue(InstanceProperty);
+                element.ClearValue(_instanceProperty);
             }
 
             var template = GetTemplate(element);
@@ -102,7 +102,7 @@ namespace Ixdalin.MapView.Core.Desktop.Adorner
 
             var adorner = new SmartAdorner(element, template);
             layer.Add(adorner);
-            element.SetValue(InstanceProperty, adorner);
+            element.SetValue(_instanceProperty, adorner);
         }
     }
 }

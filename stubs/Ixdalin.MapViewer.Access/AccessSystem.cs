@@ -22,13 +22,13 @@ namespace Ixdalin.MapViewer.Access
         private const string Output = "DeviceFamilies.Output";
         private const string PresentCardId = "ACE_Reader_PresentCard";
 
-        private static readonly Lazy<AccessSystem> LazyInstance = new Lazy<AccessSystem>(() => new AccessSystem(ModuleData.Load<AccessData>("access.json")));
+        private static readonly Lazy<AccessSystem> _lazyInstance = new Lazy<AccessSystem>(() => new AccessSystem(ModuleData.Load<AccessData>("access.json")));
 
         /// <summary>
         /// The commands by device family. A command with a state value sets the device's state to
         /// it and reports the event of its key.
         /// </summary>
-        private static readonly AccessCommand[] Commands =
+        private static readonly AccessCommand[] _commands =
         {
             new AccessCommand("ACE_Door_Unlock", Door, "Unlock", "Door", "Unlocks the door permanently.", "UNLOCKED", "DoorModeSet"),
             new AccessCommand("ACE_Door_Lock", Door, "Lock", "Door", "Locks the door; no card opens it.", "LOCKED", "DoorModeSet"),
@@ -45,7 +45,7 @@ namespace Ixdalin.MapViewer.Access
         private readonly Dictionary<string, DateTimeOffset> _changedAt;
         private int _nextCredentialHolder;
 
-        public static AccessSystem Instance => LazyInstance.Value;
+        public static AccessSystem Instance => _lazyInstance.Value;
 
         private AccessSystem(AccessData data)
             : base(data, DomainTypeConstants.Access)
@@ -111,7 +111,7 @@ namespace Ixdalin.MapViewer.Access
                 if (device == null)
                     return Array.Empty<CommandDescriptor>();
 
-                return Commands
+                return _commands
                     .Where(c => c.Family == device.DeviceFamily)
                     .Select(c => Describe(c.Id, c.Name, c.Group, c.Description, GetReasonNotExecutable(c, device)))
                     .ToList();
@@ -131,7 +131,7 @@ namespace Ixdalin.MapViewer.Access
             {
                 DeviceData device = GetDevice(deviceId)
                     ?? throw new InvalidOperationException($"The access system has no device '{deviceId}'.");
-                AccessCommand command = Commands.FirstOrDefault(c => c.Id == commandId && c.Family == device.DeviceFamily)
+                AccessCommand command = _commands.FirstOrDefault(c => c.Id == commandId && c.Family == device.DeviceFamily)
                     ?? throw new InvalidOperationException($"The device '{device.Name}' offers no command '{commandId}'.");
                 string reason = GetReasonNotExecutable(command, device);
                 if (reason != null)

@@ -23,12 +23,12 @@ namespace Ixdalin.MapViewer.Intrusion
         public const string BellState = "INTRUSION_AREA_BELL";
         private const string Disarmed = "AREA_DISARMED";
 
-        private static readonly Lazy<IntrusionSystem> LazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(ModuleData.Load<IntrusionData>("intrusion.json")));
+        private static readonly Lazy<IntrusionSystem> _lazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(ModuleData.Load<IntrusionData>("intrusion.json")));
 
         /// <summary>
         /// The arming commands, each with the INTRUSION_AREA value and the arming state it sets.
         /// </summary>
-        private static readonly ArmingCommand[] ArmingCommands =
+        private static readonly ArmingCommand[] _armingCommands =
         {
             new ArmingCommand(CommandTypeConstants.CommandTypeId_DisarmArea, "Disarm", "Disarms the area.", Disarmed, AreaArmingStates.AreaDisarmed),
             new ArmingCommand(CommandTypeConstants.CommandTypeId_AllOnInstant, "All on instant", "Arms the whole area at once.", "AREA_ALL_ON_INSTANT", AreaArmingStates.AllOnInstantArmed),
@@ -40,7 +40,7 @@ namespace Ixdalin.MapViewer.Intrusion
         private readonly IntrusionData _data;
         private readonly Dictionary<(string SourceId, string TypeId), DateTimeOffset> _changedAt = new Dictionary<(string, string), DateTimeOffset>();
 
-        public static IntrusionSystem Instance => LazyInstance.Value;
+        public static IntrusionSystem Instance => _lazyInstance.Value;
 
         private IntrusionSystem(IntrusionData data)
             : base(data, DomainTypeConstants.Intrusion)
@@ -52,7 +52,7 @@ namespace Ixdalin.MapViewer.Intrusion
 
         public static AreaArmingStates ToArmingState(string areaStateValue)
         {
-            return ArmingCommands.FirstOrDefault(c => c.StateValue == areaStateValue)?.ArmingState ?? AreaArmingStates.Unknown;
+            return _armingCommands.FirstOrDefault(c => c.StateValue == areaStateValue)?.ArmingState ?? AreaArmingStates.Unknown;
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Ixdalin.MapViewer.Intrusion
                     return Array.Empty<CommandDescriptor>();
 
                 bool disarmed = area.ArmingState == Disarmed;
-                var commands = ArmingCommands
+                var commands = _armingCommands
                     .Select(c => c.StateValue == Disarmed
                         ? Describe(c.Id, c.Name, "Arming", c.Description, disarmed ? "The area is already disarmed." : null)
                         : Describe(c.Id, c.Name, "Arming", c.Description, disarmed ? null : "The area is armed; disarm it first."))
@@ -154,7 +154,7 @@ namespace Ixdalin.MapViewer.Intrusion
                 {
                     AreaData area = _data.Areas.First(a => a.Id == deviceId);
                     sourceName = area.Name;
-                    ArmingCommand arming = ArmingCommands.FirstOrDefault(c => c.Id == commandId);
+                    ArmingCommand arming = _armingCommands.FirstOrDefault(c => c.Id == commandId);
                     if (arming != null)
                     {
                         area.ArmingState = arming.StateValue;

@@ -12,7 +12,7 @@ namespace Ixdalin.MapViewer.Common
     internal static class PlaceholderIcons
     {
         private const double IconSize = 32;
-        private static readonly ConcurrentDictionary<Color, IconSet> IconSets = new ConcurrentDictionary<Color, IconSet>();
+        private static readonly ConcurrentDictionary<Color, IconSet> _iconSets = new ConcurrentDictionary<Color, IconSet>();
 
         /// <summary>
         /// The icon of every device, panel and area.
@@ -21,7 +21,7 @@ namespace Ixdalin.MapViewer.Common
 
         public static IconSet Get(Color color)
         {
-            return IconSets.GetOrAdd(color, c =>
+            return _iconSets.GetOrAdd(color, c =>
             {
                 var brush = new SolidColorBrush(c);
                 brush.Freeze();

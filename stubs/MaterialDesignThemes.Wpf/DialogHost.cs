@@ -33,15 +33,15 @@ namespace MaterialDesignThemes.Wpf
         public static readonly DependencyProperty IdentifierProperty = DependencyProperty.Register(
             nameof(Identifier), typeof(object), typeof(DialogHost));
 
-        private static readonly DependencyPropertyKey IsOpenPropertyKey = DependencyProperty.RegisterReadOnly(
+        private static readonly DependencyPropertyKey _isOpenPropertyKey = DependencyProperty.RegisterReadOnly(
             nameof(IsOpen), typeof(bool), typeof(DialogHost), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty IsOpenProperty = IsOpenPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsOpenProperty = _isOpenPropertyKey.DependencyProperty;
 
-        private static readonly DependencyPropertyKey DialogContentPropertyKey = DependencyProperty.RegisterReadOnly(
+        private static readonly DependencyPropertyKey _dialogContentPropertyKey = DependencyProperty.RegisterReadOnly(
             nameof(DialogContent), typeof(object), typeof(DialogHost), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty DialogContentProperty = DialogContentPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty DialogContentProperty = _dialogContentPropertyKey.DependencyProperty;
 
         static DialogHost()
         {
@@ -100,8 +100,8 @@ namespace MaterialDesignThemes.Wpf
 
             host._dialogTask = new TaskCompletionSource<object>();
             host._closingHandler = closingEventHandler;
-            host.SetValue(DialogContentPropertyKey, content);
-            host.SetValue(IsOpenPropertyKey, true);
+            host.SetValue(_dialogContentPropertyKey, content);
+            host.SetValue(_isOpenPropertyKey, true);
             // The dialog's buttons asked CloseDialogCommand before they were inside the host;
             // ask again once the content is in place, as the library does when it opens a dialog.
             CommandManager.InvalidateRequerySuggested();
@@ -114,8 +114,8 @@ namespace MaterialDesignThemes.Wpf
             var handler = _closingHandler;
             _dialogTask = null;
             _closingHandler = null;
-            SetValue(IsOpenPropertyKey, false);
-            SetValue(DialogContentPropertyKey, null);
+            SetValue(_isOpenPropertyKey, false);
+            SetValue(_dialogContentPropertyKey, null);
 
             handler?.Invoke(this, new DialogClosingEventArgs());
             task?.TrySetResult(parameter);

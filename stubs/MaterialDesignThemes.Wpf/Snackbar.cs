@@ -11,7 +11,7 @@ namespace MaterialDesignThemes.Wpf
 {
     public class Snackbar : Control
     {
-        private static readonly TimeSpan DisplayDuration = TimeSpan.FromSeconds(3);
+        private static readonly TimeSpan _displayDuration = TimeSpan.FromSeconds(3);
 
         private readonly DispatcherTimer _timer;
 
@@ -19,15 +19,15 @@ namespace MaterialDesignThemes.Wpf
             nameof(MessageQueue), typeof(SnackbarMessageQueue), typeof(Snackbar),
             new PropertyMetadata(null, OnMessageQueueChanged));
 
-        private static readonly DependencyPropertyKey MessagePropertyKey = DependencyProperty.RegisterReadOnly(
+        private static readonly DependencyPropertyKey _messagePropertyKey = DependencyProperty.RegisterReadOnly(
             nameof(Message), typeof(object), typeof(Snackbar), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty MessageProperty = MessagePropertyKey.DependencyProperty;
+        public static readonly DependencyProperty MessageProperty = _messagePropertyKey.DependencyProperty;
 
-        private static readonly DependencyPropertyKey IsActivePropertyKey = DependencyProperty.RegisterReadOnly(
+        private static readonly DependencyPropertyKey _isActivePropertyKey = DependencyProperty.RegisterReadOnly(
             nameof(IsActive), typeof(bool), typeof(Snackbar), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty IsActiveProperty = IsActivePropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsActiveProperty = _isActivePropertyKey.DependencyProperty;
 
         static Snackbar()
         {
@@ -36,12 +36,12 @@ namespace MaterialDesignThemes.Wpf
 
         public Snackbar()
         {
-            _timer = new DispatcherTimer { Interval = DisplayDuration };
+            _timer = new DispatcherTimer { Interval = _displayDuration };
             _timer.Tick += (_, __) =>
             {
                 _timer.Stop();
-                SetValue(IsActivePropertyKey, false);
-                SetValue(MessagePropertyKey, null);
+                SetValue(_isActivePropertyKey, false);
+                SetValue(_messagePropertyKey, null);
                 ShowNext();
             };
         }
@@ -90,8 +90,8 @@ namespace MaterialDesignThemes.Wpf
             if (IsActive || MessageQueue == null || !MessageQueue.TryDequeue(out var message))
                 return;
 
-            SetValue(MessagePropertyKey, message);
-            SetValue(IsActivePropertyKey, true);
+            SetValue(_messagePropertyKey, message);
+            SetValue(_isActivePropertyKey, true);
             _timer.Start();
         }
     }

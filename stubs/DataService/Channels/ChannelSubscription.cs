@@ -12,7 +12,7 @@ namespace DataService.Channels
 {
     internal sealed class ChannelSubscription : IAsyncDisposable
     {
-        private static readonly ILogger Logger = Log.ForContext<ChannelSubscription>();
+        private static readonly ILogger _logger = Log.ForContext<ChannelSubscription>();
 
         private readonly object _sync = new object();
         private Action _detach;
@@ -51,7 +51,7 @@ namespace DataService.Channels
                     }
                     catch (Exception ex)
                     {
-                        Logger.Warning(ex, "Notification subscriber failed");
+                        _logger.Warning(ex, "Notification subscriber failed");
                     }
                 }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default).Unwrap();
             }

@@ -84,7 +84,7 @@ namespace DataService
 
         private const int MaxAccessEvents = 1000;
 
-        private static readonly Lazy<DataStore> LazyInstance = new Lazy<DataStore>(() => new DataStore(LoadSeed()));
+        private static readonly Lazy<DataStore> _lazyInstance = new Lazy<DataStore>(() => new DataStore(LoadSeed()));
 
         private readonly object _sync = new object();
         private readonly string _claimPrefix;
@@ -100,7 +100,7 @@ namespace DataService
         /// <summary>
         /// The store of this process.
         /// </summary>
-        public static DataStore Instance => LazyInstance.Value;
+        public static DataStore Instance => _lazyInstance.Value;
 
         private DataStore(Seed seed)
         {

@@ -48,7 +48,7 @@ namespace DataService
 
     internal sealed class InProcessTransport : IDisposable
     {
-        private static readonly HttpRequestOptionsKey<Action<RequestContext>> WorkKey = new("DataService.Work");
+        private static readonly HttpRequestOptionsKey<Action<RequestContext>> _workKey = new("DataService.Work");
 
         private readonly Uri _baseUri;
         private readonly Func<Task<string>> _accessTokenProvider;
@@ -88,7 +88,7 @@ namespace DataService
             }
 
             T result = default;
-            request.Options.Set(WorkKey, context => result = work(context));
+            request.Options.Set(_workKey, context => result = work(context));
 
             var response = await _invoker.SendAsync(request, cancellationToken).ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
@@ -140,7 +140,7 @@ namespace DataService
                 HttpResponseMessage response;
                 try
                 {
-                    if (!request.Options.TryGetValue(WorkKey, out var work))
+                    if (!request.Options.TryGetValue(_workKey, out var work))
                     {
                         throw new StoreException(HttpStatusCode.NotFound, "No operation for " + request.RequestUri);
                     }
