@@ -55,8 +55,14 @@ namespace Ixdalin.MapView.Core.Commands
 
         public bool Equals(CommandDescriptor other)
         {
-            if (other is null) return false;
-            if (ReferenceEquals(this, other)) return true;
+            if (other is null)
+            {
+                return false;
+            }
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
             return Id == other.Id && Name == other.Name && Group == other.Group && CanExecute == other.CanExecute;
         }
 

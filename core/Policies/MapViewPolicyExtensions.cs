@@ -23,8 +23,14 @@ namespace Ixdalin.MapView.Core.Policies
         /// </summary>
         public static Task ExecuteAsync(this IMapViewPolicy policy, Func<Task> action, string userFriendlyMessage)
         {
-            if (policy == null) throw new ArgumentNullException(nameof(policy));
-            if (action == null) throw new ArgumentNullException(nameof(action));
+            if (policy == null)
+            {
+                throw new ArgumentNullException(nameof(policy));
+            }
+            if (action == null)
+            {
+                throw new ArgumentNullException(nameof(action));
+            }
 
             var context = new Context { [UserFriendlyMessageKey] = userFriendlyMessage };
             return policy.ExecutionPolicy.ExecuteAsync(_ => action(), context);
@@ -36,8 +42,14 @@ namespace Ixdalin.MapView.Core.Policies
         /// </summary>
         public static Task<T> ExecuteAsync<T>(this IMapViewPolicy policy, Func<Task<T>> action, string userFriendlyMessage)
         {
-            if (policy == null) throw new ArgumentNullException(nameof(policy));
-            if (action == null) throw new ArgumentNullException(nameof(action));
+            if (policy == null)
+            {
+                throw new ArgumentNullException(nameof(policy));
+            }
+            if (action == null)
+            {
+                throw new ArgumentNullException(nameof(action));
+            }
 
             return policy.CreateExecutionPolicy<T>(userFriendlyMessage).ExecuteAsync(action);
         }
@@ -48,7 +60,10 @@ namespace Ixdalin.MapView.Core.Policies
         /// </summary>
         public static Task HandleAsync(this IMapViewPolicy policy, Exception exception, string userFriendlyMessage)
         {
-            if (policy == null) throw new ArgumentNullException(nameof(policy));
+            if (policy == null)
+            {
+                throw new ArgumentNullException(nameof(policy));
+            }
 
             var exceptionPolicy = policy.ExceptionPolicy;
             if (exception != null && !exceptionPolicy.CanHandle(exception))

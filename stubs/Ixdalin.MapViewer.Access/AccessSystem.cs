@@ -72,7 +72,9 @@ namespace Ixdalin.MapViewer.Access
             {
                 DeviceData device = GetDevice(deviceId);
                 if (device == null)
+                {
                     return null;
+                }
 
                 return new[] { (new State { SourceId = device.Id, TypeId = device.StateTypeId, Value = device.StateValue }, _changedAt[device.Id]) };
             }
@@ -109,7 +111,9 @@ namespace Ixdalin.MapViewer.Access
             {
                 DeviceData device = GetDevice(deviceId);
                 if (device == null)
+                {
                     return Array.Empty<CommandDescriptor>();
+                }
 
                 return _commands
                     .Where(c => c.Family == device.DeviceFamily)
@@ -135,7 +139,9 @@ namespace Ixdalin.MapViewer.Access
                     ?? throw new InvalidOperationException($"The device '{device.Name}' offers no command '{commandId}'.");
                 string reason = GetReasonNotExecutable(command, device);
                 if (reason != null)
+                {
                     throw new InvalidOperationException(reason);
+                }
 
                 if (command.Value != null)
                 {
@@ -188,7 +194,9 @@ namespace Ixdalin.MapViewer.Access
         private static string GetReasonNotExecutable(AccessCommand command, DeviceData device)
         {
             if (command.Id == PresentCardId)
+            {
                 return device.StateValue == "BLOCKED" ? "The reader is blocked." : null;
+            }
 
             return device.StateValue == command.Value ? $"{device.Name} is already in this state." : null;
         }

@@ -77,11 +77,15 @@ namespace Ixdalin.MapViewer.Intrusion
             lock (Lock)
             {
                 if (sourceId == _data.Panel.Id)
+                {
                     return new[] { CreateState(sourceId, PanelState, "CONNECTED") };
+                }
 
                 AreaData area = _data.Areas.FirstOrDefault(a => a.Id == sourceId);
                 if (area == null)
+                {
                     return null;
+                }
 
                 return new[]
                 {
@@ -111,7 +115,9 @@ namespace Ixdalin.MapViewer.Intrusion
 
                 AreaData area = _data.Areas.FirstOrDefault(a => a.Id == deviceId);
                 if (area == null)
+                {
                     return Array.Empty<CommandDescriptor>();
+                }
 
                 bool disarmed = area.ArmingState == Disarmed;
                 var commands = _armingCommands
@@ -143,7 +149,9 @@ namespace Ixdalin.MapViewer.Intrusion
                 CommandDescriptor descriptor = GetCommands(deviceId).FirstOrDefault(c => c.Id == commandId)
                     ?? throw new InvalidOperationException($"The intrusion system offers no command '{commandId}' on '{deviceId}'.");
                 if (!descriptor.CanExecute)
+                {
                     throw new InvalidOperationException(descriptor.ReasonText);
+                }
 
                 if (deviceId == _data.Panel.Id)
                 {

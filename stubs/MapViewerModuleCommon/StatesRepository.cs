@@ -64,7 +64,9 @@ namespace Ixdalin.MapViewer.Common
         {
             var states = _system.GetStates(sourceId);
             if (states == null)
+            {
                 return null;
+            }
 
             var visuals = states
                 .Where(s => _specifications.ContainsKey(s.State.GetDescriptor()))

@@ -31,7 +31,9 @@ namespace Ixdalin.MapViewer.Common
         public async Task<SceneNodeVisual> GetAsync(ISceneNode sceneNode)
         {
             if (sceneNode == null)
+            {
                 throw new ArgumentNullException(nameof(sceneNode));
+            }
 
             return await CreateAsync(sceneNode.Id, sceneNode.TypeId, await _states.GetAsync(sceneNode.Id));
         }

@@ -96,7 +96,9 @@ namespace MaterialDesignThemes.Wpf
             var host = _loadedHosts.FirstOrDefault(h => Equals(h.Identifier, dialogIdentifier))
                 ?? throw new InvalidOperationException($"No loaded DialogHost has the Identifier '{dialogIdentifier}'.");
             if (host.IsOpen)
+            {
                 throw new InvalidOperationException($"The DialogHost '{dialogIdentifier}' is already open.");
+            }
 
             host._dialogTask = new TaskCompletionSource<object>();
             host._closingHandler = closingEventHandler;
@@ -135,7 +137,9 @@ namespace MaterialDesignThemes.Wpf
         {
             var host = (DialogHost)sender;
             if (!host.IsOpen)
+            {
                 return;
+            }
 
             host.Close(e.Parameter);
             e.Handled = true;

@@ -88,7 +88,9 @@ namespace MaterialDesignThemes.Wpf
         private void ShowNext()
         {
             if (IsActive || MessageQueue == null || !MessageQueue.TryDequeue(out var message))
+            {
                 return;
+            }
 
             SetValue(_messagePropertyKey, message);
             SetValue(_isActivePropertyKey, true);

@@ -147,7 +147,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 
             var selectedObject = SelectedObject;
             if (selectedObject == null)
+            {
                 return;
+            }
 
             var descriptors = TypeDescriptor.GetProperties(selectedObject);
             var rows = PropertyDefinitions == null
@@ -214,7 +216,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
                 .Select(a => Type.GetType(a.EditorTypeName))
                 .FirstOrDefault(t => t != null && typeof(ITypeEditor).IsAssignableFrom(t));
             if (typeEditor != null)
+            {
                 return ((ITypeEditor)Activator.CreateInstance(typeEditor)).ResolveEditor(item);
+            }
 
             var mode = item.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay;
             var itemsSource = item.Descriptor.Attributes.OfType<ItemsSourceAttribute>().FirstOrDefault();
@@ -294,9 +298,13 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             {
                 var text = (string)value;
                 if (_item.ValueType == typeof(string))
+                {
                     return text;
+                }
                 if (string.IsNullOrEmpty(text) && (!_item.Descriptor.PropertyType.IsValueType || _item.ValueType != _item.Descriptor.PropertyType))
+                {
                     return null;
+                }
                 return TypeDescriptor.GetConverter(_item.ValueType).ConvertFromString(null, culture, text);
             }
         }

@@ -85,7 +85,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         internal object ConvertToPropertyType(object value)
         {
             if (value == null || ValueType.IsInstanceOfType(value))
+            {
                 return value;
+            }
 
             var converter = TypeDescriptor.GetConverter(ValueType);
             return converter.CanConvertFrom(value.GetType())
@@ -105,7 +107,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             }
 
             if (item.IsReadOnly)
+            {
                 return;
+            }
 
             item.Descriptor.SetValue(item.Instance, item.ConvertToPropertyType(e.NewValue));
             item._grid.RaisePropertyValueChanged(item, e.OldValue, e.NewValue);

@@ -22,7 +22,10 @@ namespace DataService.Channels
 
         public Task<IAsyncDisposable> SubscribeAsync(Func<AccessEvent, Task> onEvent, Func<Task> onConnected, Func<Exception, Task> onClosed)
         {
-            if (onEvent == null) throw new ArgumentNullException(nameof(onEvent));
+            if (onEvent == null)
+            {
+                throw new ArgumentNullException(nameof(onEvent));
+            }
 
             var subscription = new ChannelSubscription();
             EventHandler<AccessEventAddedEventArgs> handler = (sender, e) =>

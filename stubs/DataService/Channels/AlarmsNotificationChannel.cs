@@ -30,7 +30,10 @@ namespace DataService.Channels
 
         public Task<IAsyncDisposable> SubscribeAsync(Func<AlarmChangeNotification, Task> onAlarm, Func<Task> onConnected, Func<Exception, Task> onDisconnected)
         {
-            if (onAlarm == null) throw new ArgumentNullException(nameof(onAlarm));
+            if (onAlarm == null)
+            {
+                throw new ArgumentNullException(nameof(onAlarm));
+            }
 
             var subscription = new ChannelSubscription();
             EventHandler<AlarmChangedEventArgs> handler = (sender, e) => subscription.Post(() => onAlarm(new AlarmChangeNotification

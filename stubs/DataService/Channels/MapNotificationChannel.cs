@@ -24,7 +24,10 @@ namespace DataService.Channels
 
         public Task<IAsyncDisposable> SubscribeAsync(Func<MapChangeNotification, Task> onChange)
         {
-            if (onChange == null) throw new ArgumentNullException(nameof(onChange));
+            if (onChange == null)
+            {
+                throw new ArgumentNullException(nameof(onChange));
+            }
 
             var subscription = new ChannelSubscription();
             EventHandler<MapEntityChangedEventArgs> handler = (sender, e) => subscription.Post(() => DeliverAsync(e, onChange));
