@@ -24,7 +24,6 @@ using Serilog;
 
 namespace Ixdalin.MapView.Core.Desktop.ViewModels
 {
-
     public class AlarmListViewModel : BindableBase
     {
         private static readonly ILogger _logger = Log.ForContext<AlarmListViewModel>();

@@ -1,8 +1,9 @@
 /*
  * Backs the dialog that adds a scene: name, description, division out of the granted ones and the
  * floor-plan image file, picked with the file dialog. CanSave holds while a name, an image and a
- * division are given; a blank name also shows the required-field message at the name box. ValidateImageFileSizeAsync refuses image files larger than the limit and
- * files whose size cannot be read, and tells the user why.
+ * division are given; a blank name also shows the required-field message at the name box.
+ * ValidateImageFileSizeAsync refuses image files larger than the limit and files whose size cannot
+ * be read, and tells the user why.
  */
 using System;
 using System.Collections.Generic;
