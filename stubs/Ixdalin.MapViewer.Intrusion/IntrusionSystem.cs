@@ -23,12 +23,12 @@ namespace Ixdalin.MapViewer.Intrusion
         public const string BellState = "INTRUSION_AREA_BELL";
         private const string Disarmed = "AREA_DISARMED";
 
-        private static readonly Lazy<IntrusionSystem> LazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(ModuleData.Load<IntrusionData>("intrusion.json")));
+        private static readonly Lazy<IntrusionSystem> _lazyInstance = new Lazy<IntrusionSystem>(() => new IntrusionSystem(ModuleData.Load<IntrusionData>("intrusion.json")));
 
         /// <summary>
         /// The arming commands, each with the INTRUSION_AREA value and the arming state it sets.
         /// </summary>
-        private static readonly ArmingCommand[] ArmingCommands =
+        private static readonly ArmingCommand[] _armingCommands =
         {
             new ArmingCommand(CommandTypeConstants.CommandTypeId_DisarmArea, "Disarm", "Disarms the area.", Disarmed, AreaArmingStates.AreaDisarmed),
             new ArmingCommand(CommandTypeConstants.CommandTypeId_AllOnInstant, "All on instant", "Arms the whole area at once.", "AREA_ALL_ON_INSTANT", AreaArmingStates.AllOnInstantArmed),
@@ -40,7 +40,7 @@ namespace Ixdalin.MapViewer.Intrusion
         private readonly IntrusionData _data;
         private readonly Dictionary<(string SourceId, string TypeId), DateTimeOffset> _changedAt = new Dictionary<(string, string), DateTimeOffset>();
 
-        public static IntrusionSystem Instance => LazyInstance.Value;
+        public static IntrusionSystem Instance => _lazyInstance.Value;
 
         private IntrusionSystem(IntrusionData data)
             : base(data, DomainTypeConstants.Intrusion)
@@ -52,7 +52,7 @@ namespace Ixdalin.MapViewer.Intrusion
 
         public static AreaArmingStates ToArmingState(string areaStateValue)
         {
-            return ArmingCommands.FirstOrDefault(c => c.StateValue == areaStateValue)?.ArmingState ?? AreaArmingStates.Unknown;
+            return _armingCommands.FirstOrDefault(c => c.StateValue == areaStateValue)?.ArmingState ?? AreaArmingStates.Unknown;
         }
 
         /// <summary>
@@ -77,11 +77,15 @@ namespace Ixdalin.MapViewer.Intrusion
             lock (Lock)
             {
                 if (sourceId == _data.Panel.Id)
+                {
                     return new[] { CreateState(sourceId, PanelState, "CONNECTED") };
+                }
 
                 AreaData area = _data.Areas.FirstOrDefault(a => a.Id == sourceId);
                 if (area == null)
+                {
                     return null;
+                }
 
                 return new[]
                 {
@@ -111,10 +115,12 @@ namespace Ixdalin.MapViewer.Intrusion
 
                 AreaData area = _data.Areas.FirstOrDefault(a => a.Id == deviceId);
                 if (area == null)
+                {
                     return Array.Empty<CommandDescriptor>();
+                }
 
                 bool disarmed = area.ArmingState == Disarmed;
-                var commands = ArmingCommands
+                var commands = _armingCommands
                     .Select(c => c.StateValue == Disarmed
                         ? Describe(c.Id, c.Name, "Arming", c.Description, disarmed ? "The area is already disarmed." : null)
                         : Describe(c.Id, c.Name, "Arming", c.Description, disarmed ? null : "The area is armed; disarm it first."))
@@ -143,7 +149,9 @@ namespace Ixdalin.MapViewer.Intrusion
                 CommandDescriptor descriptor = GetCommands(deviceId).FirstOrDefault(c => c.Id == commandId)
                     ?? throw new InvalidOperationException($"The intrusion system offers no command '{commandId}' on '{deviceId}'.");
                 if (!descriptor.CanExecute)
+                {
                     throw new InvalidOperationException(descriptor.ReasonText);
+                }
 
                 if (deviceId == _data.Panel.Id)
                 {
@@ -154,7 +162,7 @@ namespace Ixdalin.MapViewer.Intrusion
                 {
                     AreaData area = _data.Areas.First(a => a.Id == deviceId);
                     sourceName = area.Name;
-                    ArmingCommand arming = ArmingCommands.FirstOrDefault(c => c.Id == commandId);
+                    ArmingCommand arming = _armingCommands.FirstOrDefault(c => c.Id == commandId);
                     if (arming != null)
                     {
                         area.ArmingState = arming.StateValue;
