@@ -58,6 +58,10 @@ namespace Ixdalin.MapView.Core.Desktop.Areas
 
         /// <inheritdoc />
         [NotNull]
+        public string ModuleId { get; }
+
+        /// <inheritdoc />
+        [NotNull]
         public virtual string Name { get; }
 
         /// <inheritdoc />
