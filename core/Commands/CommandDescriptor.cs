@@ -59,10 +59,12 @@ namespace Ixdalin.MapView.Core.Commands
             {
                 return false;
             }
+
             if (ReferenceEquals(this, other))
             {
                 return true;
             }
+
             return Id == other.Id && Name == other.Name && Group == other.Group && CanExecute == other.CanExecute;
         }
 

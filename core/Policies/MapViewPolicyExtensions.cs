@@ -27,6 +27,7 @@ namespace Ixdalin.MapView.Core.Policies
             {
                 throw new ArgumentNullException(nameof(policy));
             }
+
             if (action == null)
             {
                 throw new ArgumentNullException(nameof(action));
@@ -46,6 +47,7 @@ namespace Ixdalin.MapView.Core.Policies
             {
                 throw new ArgumentNullException(nameof(policy));
             }
+
             if (action == null)
             {
                 throw new ArgumentNullException(nameof(action));

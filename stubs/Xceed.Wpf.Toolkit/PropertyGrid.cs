@@ -301,10 +301,12 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
                 {
                     return text;
                 }
+
                 if (string.IsNullOrEmpty(text) && (!_item.Descriptor.PropertyType.IsValueType || _item.ValueType != _item.Descriptor.PropertyType))
                 {
                     return null;
                 }
+
                 return TypeDescriptor.GetConverter(_item.ValueType).ConvertFromString(null, culture, text);
             }
         }
