@@ -21,6 +21,6 @@ namespace Ixdalin.MapView.Core
         /// <summary>
         /// Handles a failure of an attempt; once the limit is reached it is reported or rethrown.
         /// </summary>
-        void HandleException(Exception exception);
+        Task HandleException(Exception exception);
     }
 }

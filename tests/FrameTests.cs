@@ -146,6 +146,15 @@ namespace Ixdalin.MapView.Tests
             session.BeforeLogoffEvent -= veto;
             Assert.True(await session.CanLogoffAsync());
 
+            // a veto set after an await counts, though a later handler has finished before it
+            Func<LogoffRequestResult, Task> lateVeto = async r => { await Task.Delay(20); r.Cancel = true; };
+            Func<LogoffRequestResult, Task> consent = _ => Task.CompletedTask;
+            session.BeforeLogoffEvent += lateVeto;
+            session.BeforeLogoffEvent += consent;
+            Assert.False(await session.CanLogoffAsync());
+            session.BeforeLogoffEvent -= lateVeto;
+            session.BeforeLogoffEvent -= consent;
+
             await session.LogoffAsync();
             Assert.Null(session.MapViewClient);
             Assert.Null(session.LogonTime);

@@ -1,7 +1,7 @@
 /*
  * Places a small draggable square handle on each vertex of the polyline view model in the data
- * context, and moves that vertex when its handle is dragged. Handles are built once, on the first
- * data context that is a PolyLineMapItemViewModel, and each is tagged with its vertex index. A
+ * context, and moves that vertex when its handle is dragged. Handles are built anew on each data
+ * context that is a PolyLineMapItemViewModel, and each is tagged with its vertex index. A
  * drag shifts the vertex, clamps it to the enclosing adorner layer, writes it back through
  * UpdatePoint and re-arranges the handles at once. Ending the drag refreshes the enclosing
  * SmartAdorner's layout and calls TriggerUpdate. The handles live in a private VisualCollection
@@ -71,9 +71,10 @@ namespace Ixdalin.MapView.Core.Desktop.Adorner
         private void PolylineAdorner_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             _viewModel = e.NewValue as PolyLineMapItemViewModel;
-            // If handles already exist, only _viewModel is replaced and the existing handles, with
-            // their indexes, are reused.
-            if (_viewModel is null || _thumbs.Count > 0)
+            // The old handles go, so none keeps an index of another view model's vertices.
+            _thumbs.Clear();
+            _visualChildren.Clear();
+            if (_viewModel is null)
             {
                 return;
             }

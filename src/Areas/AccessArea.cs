@@ -11,7 +11,7 @@ namespace Ixdalin.MapView.Core.Desktop.Areas
 {
     public class AccessArea : IAccessArea
     {
-        public AccessArea(string id, string parentId, string name, string typeName, string description, IEnumerable<string> readerIds, int maxNo, int count, bool isArmed)
+        public AccessArea(string id, string parentId, string moduleId, string name, string typeName, string description, IEnumerable<string> readerIds, int maxNo, int count, bool isArmed)
         {
             // id, name and typeName must be non-empty, and an empty string throws
             // ArgumentNullException just as null does. parentId and description may be null or
@@ -33,6 +33,7 @@ namespace Ixdalin.MapView.Core.Desktop.Areas
 
             Id = id;
             ParentId = parentId;
+            ModuleId = moduleId;
             Name = name;
             TypeName = typeName;
             Description = description;

@@ -31,9 +31,9 @@ namespace Ixdalin.MapView.Core.Desktop.Authorization
                 throw new ArgumentNullException(nameof(divisionId));
             }
 
-            // Returns null when no division matches; matching ignores case using current-culture
-            // rules.
-            return _divisions.FirstOrDefault(x => string.Compare(x.DivisionId, divisionId, true) == 0);
+            // Returns null when no division matches; matching ignores case using invariant-culture
+            // rules, as IsGrantedForDivision does.
+            return _divisions.FirstOrDefault(x => string.Equals(x.DivisionId, divisionId, StringComparison.InvariantCultureIgnoreCase));
         }
 
         public bool IsGrantedForDivision(string divisionId)

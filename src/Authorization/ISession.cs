@@ -179,14 +179,16 @@ namespace Ixdalin.MapView.Core.Desktop.Authorization
 
         /// <summary>
         /// Lets subscribers veto a logoff. All handlers receive the same LogoffRequestResult and
-        /// any of them may set Cancel. With no subscribers the answer is always true.
+        /// any of them may set Cancel; the answer waits for every handler. With no subscribers the
+        /// answer is always true.
         /// </summary>
         public async Task<bool> CanLogoffAsync()
         {
             var lor = new LogoffRequestResult();
             if (BeforeLogoffEvent != null)
             {
-                await BeforeLogoffEvent.Invoke(lor);
+                var handlers = BeforeLogoffEvent.GetInvocationList().Cast<Func<LogoffRequestResult, Task>>();
+                await Task.WhenAll(handlers.Select(handler => handler(lor)));
             }
 
             return !lor.Cancel;

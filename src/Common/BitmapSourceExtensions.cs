@@ -1,8 +1,9 @@
 /*
  * Inverts a bitmap's colours by copying its pixels into a byte array, replacing each colour byte v
- * with 255 minus v, and building a new bitmap with the same size, DPI and format. The source image
- * is never written to.
+ * with 255 minus v, and building a new bitmap with the same size, DPI and format. A bitmap whose
+ * pixels are not 32 bits is converted to BGRA first. The source image is never written to.
  */
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace Ixdalin.MapView.Core.Desktop.Common
@@ -16,6 +17,12 @@ namespace Ixdalin.MapView.Core.Desktop.Common
         /// <returns>A inverted copy of the input</returns>
         public static BitmapSource Invert(this BitmapSource source)
         {
+            // The loop below reads four bytes a pixel, so other formats are converted to BGRA first.
+            if (source.Format.BitsPerPixel != 32)
+            {
+                source = new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+            }
+
             // Row length in bytes, rounded up to whole bytes: 10 pixels at 32 bits give (320 + 7)
             // / 8 = 40.
             var stride = (source.PixelWidth * source.Format.BitsPerPixel + 7) / 8;
@@ -34,7 +41,7 @@ namespace Ixdalin.MapView.Core.Desktop.Common
                 buffer[i + 2] = (byte)(255 - buffer[i + 2]); // Red
             }
 
-            // No palette is passed; the inverted bytes are used with the source's own format.
+            // No palette is passed; no 32-bit format needs one.
             return BitmapSource.Create(source.PixelWidth, source.PixelHeight, source.DpiX, source.DpiY, source.Format, null, buffer, stride);
         }
     }

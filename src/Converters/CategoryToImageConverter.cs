@@ -13,11 +13,7 @@ namespace Ixdalin.MapView.Core.Desktop.Converters
 {
     public class CategoryToImageConverter : System.Windows.Data.IValueConverter
     {
-        /// <summary>
-        /// The logger context is PriorityToImageConverter, so entries from this converter appear
-        /// under that type's name.
-        /// </summary>
-        private static readonly ILogger _logger = Log.ForContext<PriorityToImageConverter>();
+        private static readonly ILogger _logger = Log.ForContext<CategoryToImageConverter>();
         /// <summary>
         /// Each icon is a single shared BitmapImage built on first use of the class, not one per
         /// conversion.

@@ -148,7 +148,7 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
                     await MessageBoxes.DoInfoAsync(Resources.AlarmAuditTrailViewModel_Msg_Invalid_date_interval);
                     return false;
                 }
-                if (this.TimeFrom > this.TimeUntil)
+                if (this.TimeFrom.TimeOfDay > this.TimeUntil.TimeOfDay)
                 {
                     await MessageBoxes.DoInfoAsync(Resources.AlarmAuditTrailViewModel_Msg_Invalid_date_time_interval);
                     return false;
@@ -226,7 +226,7 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
                         var subQueryResults = await Session.Current.AlarmsClient.AlarmHistory.QueryAsync(query) ?? new List<AlarmAuditTrailModel>();
                         alarms.AddRange(subQueryResults);
                         remainingCount = MaxNumberAlarmsToFetch - alarms.Count;
-                        startDate += new TimeSpan(1, 0, 0, 0); // move start date to next day
+                        startDate = day.Date.AddDays(1).ToUniversalTime(); // move start date to next local day
                     }
                 }
                 else

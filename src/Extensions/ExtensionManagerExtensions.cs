@@ -66,7 +66,7 @@ namespace Ixdalin.MapView.Core.Desktop.Extensions
 
             IMapViewerModule module = extensionManager.GetModule(sceneNode.ModuleId);
 
-            if (module == null)
+            if (module?.SceneNodeVisualProvider == null)
                 return null;
 
             return await module.SceneNodeVisualProvider.GetAsync(sceneNode);

@@ -94,7 +94,7 @@ namespace Ixdalin.MapView.Core.Desktop.Mediator
                 _editorViewModel.SelectAreasViewCommand.Execute(null);
             }
 
-            return _editorViewModel.IntrusionAreaListViewModel?.SelectAreaByAreaId(areaId);
+            return _editorViewModel.IntrusionAreaListViewModel?.SelectAreaByAreaId(areaId) ?? Task.FromResult(false);
         }
     }
 }

@@ -58,12 +58,12 @@ namespace Ixdalin.MapView.Core.Desktop.Policies
                 }
                 catch (Exception ex)
                 {
-                    HandleException(ex);
+                    await HandleException(ex);
                 }
             }
         }
 
-        public void HandleException(Exception exception)
+        public async Task HandleException(Exception exception)
         {
             if (!LimitReached)
             {
@@ -72,7 +72,7 @@ namespace Ixdalin.MapView.Core.Desktop.Policies
 
             if (_exceptionPolicy.CanHandle(exception))
             {
-                _exceptionPolicy.HandleAsync(exception, Core.Desktop.Properties.Resources.MsgErrorBackendOffline);
+                await _exceptionPolicy.HandleAsync(exception, Core.Desktop.Properties.Resources.MsgErrorBackendOffline);
             }
             else
             {

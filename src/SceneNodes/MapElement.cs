@@ -56,10 +56,15 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
             get => _visual;
             set
             {
-                // The listener is attached only when the value actually changes; removing it
-                // before adding keeps one subscription if the same visual is attached again.
+                // The listener moves to the new visual only when the value actually changes;
+                // removing it before adding keeps one subscription if the same visual is attached
+                // again.
+                var oldVisual = _visual;
                 if (SetProperty(ref _visual, value))
                 {
+                    if (oldVisual is not null)
+                        oldVisual.PropertyChanged -= VisualOnPropertyChanged;
+
                     RegisterChangeListener(_visual);
                 }
             }

@@ -110,9 +110,9 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
 
             if (module?.CommandProvider is not null)
             {
-                // Assigned to the field, so no change notification is raised; with no matching
-                // module or no command provider the old commands stay.
-                _commands = (await module.CommandProvider.GetCommandsByDeviceId(Id!)).ToArray();
+                // Assigned through the property, so bindings see the new commands; with no
+                // matching module or no command provider the old commands stay.
+                Commands = (await module.CommandProvider.GetCommandsByDeviceId(Id!)).ToArray();
             }
         }
 

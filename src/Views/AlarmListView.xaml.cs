@@ -85,12 +85,14 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 var point = item.PointToScreen(new Point(5, item.ActualHeight / 2));
 
                 LeftMouseClick((int)point.X, (int)point.Y);
-
-                _inSelectionChanged = false;
             }
             catch
             {
                 // ignored
+            }
+            finally
+            {
+                _inSelectionChanged = false;
             }
         }
 

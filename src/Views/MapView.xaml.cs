@@ -296,11 +296,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 return;
             }
 
-            // Limit to boundaries
             var pos = new Point(e.GetPosition(_image).X, e.GetPosition(_image).Y);
-            // Clamping happens in image coordinates before conversion, so the resulting map
-            // position stays within the bitmap.
-            LimitToBoundaries(_image, mapElement, ref pos);
 
             // Compensate relative move
             if (e.Data.GetDataPresent("DIFF_VECTOR"))
@@ -311,6 +307,11 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 var diff = (Vector) e.Data.GetData("DIFF_VECTOR");
                 pos -= diff;
             }
+
+            // Limit to boundaries
+            // Clamping happens in image coordinates, after the offset and before conversion, so
+            // the resulting map position stays within the bitmap.
+            LimitToBoundaries(_image, mapElement, ref pos);
 
             // To map coordinates
             var posOnMap = mapHelper.ToMap(pos);
@@ -640,33 +641,37 @@ namespace Ixdalin.MapView.Core.Desktop.Views
         }
 
         /// <summary>
-        /// Ends drawing only while a polyline exists in drawing mode: it drops the rubber-band
+        /// Ends drawing while a polyline exists in drawing or select mode: it drops the rubber-band
         /// point, creates a polyline map item when at least two fixed points remain and a map
         /// element is attached, and then clears the shape and state.
         /// </summary>
         private async void TerminatePolylineDrawing()
         {
-            // This guard also makes repeated calls harmless: the mode is switched to EditSelect
-            // first below, so a re-entry through EditModeManager_EditModeChanged returns here.
-            if (_newPolyline == null || EditModeManager.EditMode != EditMode.EditDrawPolyLine)
+            // The drawing ends also when the mode was switched to EditSelect elsewhere. The field
+            // is cleared before the switch below, so a re-entry through
+            // EditModeManager_EditModeChanged returns here and repeated calls are harmless.
+            var newPolyline = _newPolyline;
+            if (newPolyline == null || EditModeManager.EditMode == EditMode.NoEdit)
             {
                 return;
             }
+
+            _newPolyline = null;
 
             // Early switch
             EditModeManager.EditMode = EditMode.EditSelect;
 
             // Releases the mouse capture taken in StartPolylineDrawing.
             _canvas.ReleaseMouseCapture();
-            if (_newPolyline.Points.Count > 0)
+            if (newPolyline.Points.Count > 0)
             {
-                _newPolyline.Points.RemoveAt(_newPolyline.Points.Count - 1);
+                newPolyline.Points.RemoveAt(newPolyline.Points.Count - 1);
             }
 
             // Example: a click at A and a double click at B leave [A, B, B]; removing the last
             // point leaves [A, B], which is enough for an item, while a single click leaves [A]
             // and nothing is created.
-            if (_newPolyline.Points.Count >= 2 && _newPolylineElement != null)
+            if (newPolyline.Points.Count >= 2 && _newPolylineElement != null)
             {
                 // The position argument is default because a polyline item is described by its
                 // points rather than by one position.
@@ -679,13 +684,12 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 }
 
                 // View points are converted to map pixels before the item stores them.
-                polylineViewModel.PointsOnMap = ToMapPoints(_newPolyline.Points);
+                polylineViewModel.PointsOnMap = ToMapPoints(newPolyline.Points);
                 mapItemViewModel.IsSelected = true;
                 await ViewModel.AddMapItemAsync(mapItemViewModel);
             }
 
-            _canvas.Children.Remove(_newPolyline);
-            _newPolyline = null;
+            _canvas.Children.Remove(newPolyline);
             _newPolylineElement = null;
             Instructions = string.Empty;
         }

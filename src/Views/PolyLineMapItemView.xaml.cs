@@ -69,10 +69,16 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 
         private void PolyLineMapItemView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Only the old view model's handler is removed here, so it stops reaching this view.
+            // The old view model's handler is removed, so it stops reaching this view, and the new
+            // one's changed points reach the polyline.
             if (e.OldValue is MapItemViewModel oldViewModel)
             {
                 oldViewModel.PropertyChanged -= Vm_PropertyChanged;
+            }
+
+            if (e.NewValue is PolyLineMapItemViewModel newViewModel)
+            {
+                newViewModel.PropertyChanged += Vm_PropertyChanged;
             }
         }
 

@@ -70,7 +70,7 @@ namespace Ixdalin.MapViewer.Access
         Task<IEnumerable<IAccessArea>> IAccessAreasProvider.GetAllAsync()
         {
             IEnumerable<IAccessArea> areas = _system.GetAreas()
-                .Select(a => new AccessArea(a.Id, a.ParentId, a.Name, a.TypeName, string.Empty, _system.GetReaderIds(a.Id), a.MaxNo, a.Count, a.IsArmed))
+                .Select(a => new AccessArea(a.Id, a.ParentId, ModuleId.ToString(), a.Name, a.TypeName, string.Empty, _system.GetReaderIds(a.Id), a.MaxNo, a.Count, a.IsArmed))
                 .ToList();
             return Task.FromResult(areas);
         }
