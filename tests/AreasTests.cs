@@ -1,10 +1,13 @@
 /*
  * Area jobs (issue 8), the parts that run without WPF: the arming-state texts the intrusion list
- * shows, the state texts of access areas and which arming commands IntrusionHelper confirms first.
- * The list view models themselves (WpfContext, CollectionViewSource) and the arming path
- * (IntrusionHelper's confirmation dialog) load WPF and get no test here.
+ * shows, the state texts of access areas, their order in the list and which arming commands
+ * IntrusionHelper confirms first. The lists' loading (WpfContext, CollectionViewSource, the
+ * registry-bound ExtensionManager) and the arming path (IntrusionHelper's confirmation dialog)
+ * load WPF or the registry and get no test here.
  */
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Ixdalin.MapView.Core.Areas;
 using Ixdalin.MapView.Core.Desktop.Areas;
 using Ixdalin.MapView.Core.Desktop.Constants;
@@ -39,6 +42,24 @@ namespace Ixdalin.MapView.Tests
             var area = new AccessAreaViewModel("area-" + Guid.NewGuid(), "FF00", "Area", typeName, Array.Empty<string>(), maxCount, count, isArmed);
 
             Assert.Equal(resourceKey == null ? string.Empty : Resources.ResourceManager.GetString(resourceKey, Resources.Culture), area.StateText);
+        }
+
+        /// <summary>
+        /// The access-area list (InitializeAsync sorts what the providers give) places a nested
+        /// area under its parent, also when the parent's own parent id sorts after the area's.
+        /// </summary>
+        [Fact]
+        public void AccessAreaList_PlacesNestedAreasUnderTheirParents()
+        {
+            AccessAreaViewModel Area(string id, string parentId) => new AccessAreaViewModel(id, parentId, id, "Default", Array.Empty<string>(), 0, 0, false);
+            var site = Area("S1", "FF00");
+            var building = Area("B1", "S1");
+            var room = Area("A1", "B1");
+
+            var sortAreas = typeof(AccessAreaListViewModel).GetMethod("SortAreas", BindingFlags.NonPublic | BindingFlags.Static);
+            var sorted = (List<AccessAreaViewModel>)sortAreas.Invoke(null, new object[] { new List<AccessAreaViewModel> { room, building, site } });
+
+            Assert.Equal(new[] { site, building, room }, sorted);
         }
 
         /// <summary>

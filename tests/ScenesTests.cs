@@ -41,6 +41,10 @@ namespace Ixdalin.MapView.Tests
             Assert.Equal(3, history.NavigateForward());
             Assert.True(changes >= 6);
 
+            // removing a scene visited before the current one keeps the position on the current one
+            history.RemoveEntry(1);
+            Assert.Equal(2, history.NavigateBack());
+
             history.Reset();
             Assert.False(history.CanNavigateBack || history.CanNavigateForward);
         }

@@ -66,7 +66,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 // collect all providers, get initial values and subscribe to events
                 foreach (var provider in ExtensionManager.Instance.Modules.Select(x => x.AccessAreasProvider).Where(x => x is not null))
                 {
-                    _subscription = await provider!.SubscribeAsync(OnAreaCountChanged, OnAreaArmingChanged);
+                    _subscription = new CompositeAsyncDisposable(new[] { _subscription, await provider!.SubscribeAsync(OnAreaCountChanged, OnAreaArmingChanged) }, false);
 
                     var listData = await provider.GetAllAsync();
                     foreach (var area in listData ?? new List<IAccessArea>())
@@ -213,16 +213,25 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             // get sites sorted first
             listSorted.AddRange(listAreas.OrderBy(x => x.OrderNo).ThenBy(x => x.Name).Where(x => x.IsTopLevel));
 
-            // get children
-            foreach (var area in listAreas.Where(x => x.IsTopLevel == false).OrderBy(x => x.ParentId).ThenBy(x => x.OrderNo).ThenBy(x => x.Name))
+            // get children; an area whose parent is not placed yet waits for a later pass, until a
+            // pass places none
+            var pending = listAreas.Where(x => x.IsTopLevel == false).OrderBy(x => x.ParentId).ThenBy(x => x.OrderNo).ThenBy(x => x.Name).ToList();
+            var placedCount = -1;
+            while (pending.Count > 0 && placedCount != 0)
             {
-                var itemSameParent = listSorted.LastOrDefault(x => x.Id == area.ParentId || x.ParentId == area.ParentId);
-                if (itemSameParent is not null)
+                placedCount = 0;
+                foreach (var area in pending.ToList())
                 {
-                    var pos = listSorted.LastIndexOf(itemSameParent);
-                    if (pos >= 0)
+                    var itemSameParent = listSorted.LastOrDefault(x => x.Id == area.ParentId || x.ParentId == area.ParentId);
+                    if (itemSameParent is not null)
                     {
-                        listSorted.Insert(pos + 1, area);
+                        var pos = listSorted.LastIndexOf(itemSameParent);
+                        if (pos >= 0)
+                        {
+                            listSorted.Insert(pos + 1, area);
+                            pending.Remove(area);
+                            placedCount++;
+                        }
                     }
                 }
             }

@@ -91,6 +91,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         public void SetDeviceFilter(IEnumerable<string> deviceIds)
         {
             deviceIds = deviceIds ?? Array.Empty<string>();
+            _latestFilter = new AccessEventsFilter { DeviceIds = deviceIds };
             var flatDevices = Devices.SelectMany(x => x.Descendants()).ToList();
 
             foreach (var device in flatDevices)

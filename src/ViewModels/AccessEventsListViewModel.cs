@@ -181,7 +181,14 @@ public class AccessEventsListViewModel : BindableBase
     {
       if (args.PropertyName == nameof(PauseRefresh))
       {
-        await OnPauseStateChangedAsync(PauseRefresh);
+        try
+        {
+          await OnPauseStateChangedAsync(PauseRefresh);
+        }
+        catch (Exception ex)
+        {
+          await _policy.HandleAsync(ex, Resources.MsgErrorBackendOffline);
+        }
       }
     };
   }

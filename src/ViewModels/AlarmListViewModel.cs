@@ -89,7 +89,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         public int SelectedIndex
         {
             get => _selectedIndex;
-            set => _selectedIndex = value;
+            set => SetProperty(ref _selectedIndex, value);
         }
 
         public string EventCounter => this.Alarms?.Count.ToString() ?? "-";
@@ -205,7 +205,16 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 if (_alarmsSubscription != null)
                 {
-                    await _alarmsSubscription.DisposeAsync();
+                    // A subscription that fails to dispose skips none of the cleanup below.
+                    try
+                    {
+                        await _alarmsSubscription.DisposeAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Warning(e, "Error disposing subscription");
+                    }
+
                     _alarmsSubscription = null;
                 }
 
@@ -637,9 +646,9 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 // accept alarm
                 var correlationId = Guid.NewGuid().ToString();
-                var acceptCommand = new AcceptAlarmCommand(SelectedItem.AlarmId);
+                var acceptCommand = new AcceptAlarmCommand(alarm.AlarmId);
                 await client.Alarms.AcceptAsync(correlationId, acceptCommand);
-                _soundPlayer.OnAlarmAccepted(SelectedItem.Category);
+                _soundPlayer.OnAlarmAccepted(alarm.Category);
             }
             catch (Exception exc)
             {
@@ -648,8 +657,8 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 return;
             }
 
-            SelectedItem.State = AlarmViewModel.AlarmState.Accepted;
-            SelectedItem.LastUpdatedBy = Authorization.Session.Current.UserName;
+            alarm.State = AlarmViewModel.AlarmState.Accepted;
+            alarm.LastUpdatedBy = Authorization.Session.Current.UserName;
             UpdateDeviceAlarmHandlingStates();
         }
 
@@ -853,8 +862,17 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         private async void ReloadRemovedAlarms()
         {
             var client = Session.Current.AlarmsClient;
-            var remainingAlarms = await client.Alarms.GetActiveAlarmsAsync(
-                null, new AlarmQuery { Take = MaxNumberOfAlarms });
+            IList<AlarmModel> remainingAlarms;
+            try
+            {
+                remainingAlarms = await client.Alarms.GetActiveAlarmsAsync(
+                    null, new AlarmQuery { Take = MaxNumberOfAlarms });
+            }
+            catch (Exception exc)
+            {
+                _logger.Error(exc, "Error while reloading the active alarms");
+                return;
+            }
 
             if (remainingAlarms == null)
             {

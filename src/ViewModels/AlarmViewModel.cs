@@ -69,7 +69,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         public DateTimeOffset CreationTime { get; }
 
         public string CreationTimeString =>
-          DateTime.Now.Date == CreationTime.Date
+          DateTime.Now.Date == CreationTime.ToLocalTime().Date
             ? CreationTime.ToLocalTime().ToString("T")
             : CreationTime.ToLocalTime().ToString("G");
 

@@ -219,18 +219,16 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         rootDeviceViewModel.AddChild(new DeviceViewModel(_policy, _repository, _mediator, device));
       }
 
-      // Checks all nodes are added in order and with their children
-      foreach (var childDeviceViewModel in rootDeviceViewModel.Children)
+      // Checks all nodes are added in order and with their children, at any depth
+      var parents = new Queue<DeviceViewModel>(rootDeviceViewModel.Children);
+      while (parents.Count > 0)
       {
-        foreach (var childDevice in remaining.Where(x => x.ParentId == childDeviceViewModel.Id).OrderBy(x => x.Name))
+        var parentDeviceViewModel = parents.Dequeue();
+        foreach (var childDevice in remaining.Where(x => x.ParentId == parentDeviceViewModel.Id).OrderBy(x => x.Name))
         {
           var newSubDeviceViewModel = new DeviceViewModel(_policy, _repository, _mediator, childDevice);
-          childDeviceViewModel.AddChild(newSubDeviceViewModel);
-
-          foreach (var child in remaining.Where(x => x.ParentId == newSubDeviceViewModel.Id).OrderBy(x => x.Name))
-          {
-            newSubDeviceViewModel.AddChild(new DeviceViewModel(_policy, _repository, _mediator, child));
-          }
+          parentDeviceViewModel.AddChild(newSubDeviceViewModel);
+          parents.Enqueue(newSubDeviceViewModel);
         }
       }
     }

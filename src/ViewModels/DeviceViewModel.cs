@@ -268,8 +268,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         private Task NavigateToMapItem(int sceneId, MapElement mapElement)
         {
-            _mediator.NavigateToSceneAsync(sceneId, mapElement.Id);
-            return Task.FromResult(0);
+            return _mediator.NavigateToSceneAsync(sceneId, mapElement.Id);
         }
 
         private async Task NavigateToAreaInList(MapElement mapElement)

@@ -106,7 +106,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     .Select(x => x.IntrusionAreasProvider)
                     .Where(x => x != null))
                 {
-                    _subscription = await provider.SubscribeAsync(OnArmingStateChanged, OnIsReadyToArmChanged);
+                    _subscription = new CompositeAsyncDisposable(new[] { _subscription, await provider.SubscribeAsync(OnArmingStateChanged, OnIsReadyToArmChanged) }, false);
 
                     var areas = from a in await provider.GetAllAsync()
                                 orderby a.PanelName, a.AreaName
@@ -246,7 +246,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     }
                     var menuItemNavigateToDevice = new MenuItem(Resources.ContextMenu_NavigateToDevice, true, "")
                     {
-                        Command = new RelayCommand(() => { NavigateToMapItemAsync(SelectedArea.Id).ConfigureAwait(false); })
+                        Command = new RelayAsyncCommand(() => NavigateToMapItemAsync(SelectedArea.Id))
                     };
                     listItems.Add(menuItemNavigateToDevice);
                     var menuItemNavigateToScene = new MenuItem(Resources.ContextMenuDevice_NavigateToScene, true, "");

@@ -176,7 +176,7 @@ public class PolyLineMapItemViewModel : MapItemViewModel
         }
     }
 
-    public override string ToolTipMapItem => MapElement.Visual.Tooltip;
+    public override string ToolTipMapItem => MapElement.Visual?.Tooltip;
 
     static PolyLineMapItemViewModel() 
     {
@@ -433,6 +433,14 @@ public class PolyLineMapItemViewModel : MapItemViewModel
     protected override void OnPropertyChanged(string propertyName = null)
     {
         base.OnPropertyChanged(propertyName);
+        if (propertyName == "Points")
+        {
+            this.OnPropertyChanged("PL_Left");
+            this.OnPropertyChanged("PL_Top");
+            this.OnPropertyChanged("PL_Width");
+            this.OnPropertyChanged("PL_Height");
+        }
+
         if (propertyName == "InAlarmProcessing")
         {
             this.OnPropertyChanged("FillBrush");

@@ -58,6 +58,8 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         public void RemoveEntry(int id)
         {
+            // The current position moves back by one for each removed entry at or before it.
+            _currentIndex -= _histories.Take(_currentIndex + 1).Count(x => x.Item1 == id);
             var removedEntries = _histories.RemoveAll(x => x.Item1 == id);
             if (removedEntries > 0)
             {

@@ -443,7 +443,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     return;
                 }
 
-                using var imageStream = new FileStream(vm.ImagePath, FileMode.Open);
+                using var imageStream = new FileStream(vm.ImagePath, FileMode.Open, FileAccess.Read);
 
                 try
                 {
@@ -578,7 +578,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                         return;
                     }
 
-                    using (FileStream imageStream = new FileStream(vm.ImagePath, FileMode.Open))
+                    using (FileStream imageStream = new FileStream(vm.ImagePath, FileMode.Open, FileAccess.Read))
                     {
                         if (sceneImage == null)
                         {
@@ -1037,7 +1037,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             }
 
             var newImage = ByteArrayToBitmapImage(sceneImageInfo.Image);
-            if (newImage.PixelWidth < sceneModel.Image.PixelWidth || newImage.PixelHeight < sceneModel.Image.PixelHeight)
+            if (sceneModel.Image is not null && (newImage.PixelWidth < sceneModel.Image.PixelWidth || newImage.PixelHeight < sceneModel.Image.PixelHeight))
             {
                 var scaleX = (double)newImage.PixelWidth / sceneModel.Image.PixelWidth;
                 var scaleY = (double)newImage.PixelHeight / sceneModel.Image.PixelHeight;
@@ -1122,7 +1122,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             }
             else if (change.Action == MapChangeAction.Updated)
             {
-                if (!Equals(scene.SceneConcurrencyToken, sceneInfo.ConcurrencyToken))
+                if (scene is null || !Equals(scene.SceneConcurrencyToken, sceneInfo.ConcurrencyToken))
                 {
                     return true;
                 }
@@ -1138,7 +1138,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         private bool HandleSceneImageInfoChange(MapChangeNotification change, SceneImageInfo sceneImageInfo)
         {
             var scene = GetSceneViewModel(sceneImageInfo.SceneId);
-            if (change.Action == MapChangeAction.Updated && !Equals(scene.ImageConcurrencyToken, sceneImageInfo.ConcurrencyToken))
+            if (change.Action == MapChangeAction.Updated && (scene is null || !Equals(scene.ImageConcurrencyToken, sceneImageInfo.ConcurrencyToken)))
             {
                 return true;
             }
@@ -1149,7 +1149,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         private bool HandleSceneNodeInfoChange(MapChangeNotification change, SceneNodeInfo sceneNodeInfo)
         {
             var scene = GetSceneViewModel(sceneNodeInfo.SceneId);
-            var mapItem = scene.MapItems.FirstOrDefault(e => e.SceneNodeId == sceneNodeInfo.Id);
+            var mapItem = scene?.MapItems.FirstOrDefault(e => e.SceneNodeId == sceneNodeInfo.Id);
             if (change.Action == MapChangeAction.Created)
             {
                 if (mapItem is null)

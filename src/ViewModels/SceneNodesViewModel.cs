@@ -40,6 +40,15 @@ public class SceneNodesViewModel : BaseEditorViewModel
         _deviceProviders = new ObservableCollection<DeviceListViewModel>();
         _mapLinksViewModel = new MapLinksViewModel();
         LoadSceneNodesCommand = new RelayAsyncCommand(LoadSceneNodesAsync, null);
+        EditModeChanged += delegate(object _, bool value)
+        {
+            foreach (var deviceListViewModel in _deviceProviders)
+            {
+                deviceListViewModel.InEditMode = value;
+            }
+
+            _mapLinksViewModel.InEditMode = value;
+        };
     }
 
     /// <summary>
@@ -134,15 +143,6 @@ public class SceneNodesViewModel : BaseEditorViewModel
 
         _deviceProviders.Clear();
         _models.ForEach(x => { _deviceProviders.Add(x); });
-        EditModeChanged += delegate(object _, bool value)
-        {
-            foreach (var deviceListViewModel in _deviceProviders)
-            {
-                deviceListViewModel.InEditMode = value;
-            }
-
-            _mapLinksViewModel.InEditMode = value;
-        };
 
         sw.Stop();
         _logger.Verbose($"Scene nodes have been loaded ({sw.ElapsedMilliseconds}ms)");
