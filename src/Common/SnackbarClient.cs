@@ -34,8 +34,8 @@ namespace Ixdalin.MapView.Core.Desktop.Common
         {
             // Example: "X" sent at 0 s is shown, a repeat at 2 s is dropped, and a repeat at 4 s
             // is shown again. Dropped repeats do not refresh the stored time.
-            var lli = _listAlarmsWithoutMap.Where(x => x.Item2 < DateTime.UtcNow - TimeSpan.FromSeconds(3)).ToArray();
-            foreach (var tupel in lli) _listAlarmsWithoutMap.Remove(tupel);
+            var expiredEntries = _listAlarmsWithoutMap.Where(x => x.Item2 < DateTime.UtcNow - TimeSpan.FromSeconds(3)).ToArray();
+            foreach (var tupel in expiredEntries) _listAlarmsWithoutMap.Remove(tupel);
 
             // Text is compared exactly, so messages differing only in case are both shown.
             if (!_listAlarmsWithoutMap.Exists(x => x.Item1 == msg))
