@@ -134,16 +134,16 @@ namespace Ixdalin.MapView.Core.Desktop.States
         /// <returns>StateVisual to be used</returns>
         private static StateVisual GetVisualState(StateModel stateModel)
         {
-            StateVisual readyToArmVisual = stateModel.StateVisuals.FirstOrDefault(x => x.Specification.Descriptor.StateKey == "INTRUSION_AREA");
-            StateVisual intrusionVisual = stateModel.StateVisuals.FirstOrDefault(x => x.Specification.Descriptor.StateKey == "INTRUSION_AREA_READY_TO_ARM");
+            StateVisual armingStateVisual = stateModel.StateVisuals.FirstOrDefault(x => x.Specification.Descriptor.StateKey == "INTRUSION_AREA");
+            StateVisual readyToArmVisual = stateModel.StateVisuals.FirstOrDefault(x => x.Specification.Descriptor.StateKey == "INTRUSION_AREA_READY_TO_ARM");
 
-            if (readyToArmVisual == null)
-                return intrusionVisual;
+            if (armingStateVisual == null)
+                return readyToArmVisual;
 
-            if (readyToArmVisual.Specification.Descriptor.StateValue == "AREA_DISARMED")
-                return intrusionVisual ?? readyToArmVisual;
+            if (armingStateVisual.Specification.Descriptor.StateValue == "AREA_DISARMED")
+                return readyToArmVisual ?? armingStateVisual;
 
-            return readyToArmVisual;
+            return armingStateVisual;
         }
     }
 }
