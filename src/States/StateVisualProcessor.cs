@@ -50,7 +50,7 @@ namespace Ixdalin.MapView.Core.Desktop.States
             var visuals = stateModel.StateVisuals
                 .GroupBy(
                     e => new { e.Specification.Style, e.Specification.Anchor },
-                    (key, resultSelector) => resultSelector.Aggregate((first, second) => first.Specification.Priority < second.Specification.Priority ? first : second));
+                    (key, group) => group.Aggregate((first, second) => first.Specification.Priority < second.Specification.Priority ? first : second));
 
             // clear previous state visuals
             sceneNodeVisual.Overlays.Clear();
