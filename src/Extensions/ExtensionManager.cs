@@ -53,8 +53,8 @@ namespace Ixdalin.MapView.Core.Desktop.Extensions
                 {
                     var assemblyName = AssemblyName.GetAssemblyName(directory + "\\" + item);
                     _logger.Verbose($"Searching assembly '{assemblyName}' for implementations of IMapViewerModule...");
-                    Type derivedType = typeof(IMapViewerModule);
-                    List<Type> exportedTypes = Assembly.Load(assemblyName).GetTypes().Where(t => t != derivedType && derivedType.IsAssignableFrom(t)).ToList();
+                    Type moduleInterface = typeof(IMapViewerModule);
+                    List<Type> exportedTypes = Assembly.Load(assemblyName).GetTypes().Where(t => t != moduleInterface && moduleInterface.IsAssignableFrom(t)).ToList();
                     foreach (Type type in exportedTypes)
                     {
                         _logger.Verbose($"Creating instance of '{type}'...");
