@@ -30,8 +30,7 @@ namespace Ixdalin.MapView.Core.Desktop.Common
         /// </summary>
         private static readonly Lazy<HelpFilePathProvider> LazyInstance = new Lazy<HelpFilePathProvider>(() =>
         {
-            var helpProvider = new HelpFilePathProvider(new DefaultSessionProvider());
-            return helpProvider;
+            return new HelpFilePathProvider(new DefaultSessionProvider());
         });
 
         public static HelpFilePathProvider Instance => LazyInstance.Value;

@@ -6,8 +6,7 @@ namespace Ixdalin.MapView.Core.Desktop.Manager
     {
         public static void SetDefault<T>(string propName, T value)
         {
-            string key = propName;
-            _dictProps[key] = new PropertyEntry<T>(value);
+            _dictProps[propName] = new PropertyEntry<T>(value);
         }
 
         public static void SetDefault<T>(string typeId, string propName, T value)

@@ -39,8 +39,7 @@ namespace Ixdalin.MapView.Core.Desktop.Mediator
 
         async Task<IEnumerable<SceneDescriptor>> IMapViewMediator.GetScenesBySceneNodeIdsAsync(IEnumerable<string> sceneNodeIds)
         {
-            var result = await _sceneListViewModel.GetScenesByDeviceIds(sceneNodeIds);
-            return result;
+            return await _sceneListViewModel.GetScenesByDeviceIds(sceneNodeIds);
         }
 
         Task<bool> IMapViewMediator.NavigateToSceneAsync(int sceneId, string sceneNodeId)
@@ -52,9 +51,7 @@ namespace Ixdalin.MapView.Core.Desktop.Mediator
         {
             foreach (var id in sceneNodeIds.Reverse())
             {
-                var navigated = await _sceneListViewModel.NavigateToScene(sceneId, id, sceneNodeIds);
-
-                if (navigated)
+                if (await _sceneListViewModel.NavigateToScene(sceneId, id, sceneNodeIds))
                 {
                     return true;
                 }
@@ -65,8 +62,7 @@ namespace Ixdalin.MapView.Core.Desktop.Mediator
 
         async Task<bool> IMapViewMediator.HighlightSceneNodeOnCurrentMap(string sceneNodeId)
         {
-            var result = await _sceneListViewModel.HighlightSceneNodeOnCurrentMap(sceneNodeId);
-            return result;
+            return await _sceneListViewModel.HighlightSceneNodeOnCurrentMap(sceneNodeId);
         }
 
         Task<bool> IMapViewMediator.SelectSceneNodeInHierarchyAsync(string sceneNodeId)

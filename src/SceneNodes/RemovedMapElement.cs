@@ -20,8 +20,7 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
 
         static RemovedMapElement()
         {
-            var vector = FontAwesomeIcon.QuestionCircle;
-            var imageSource = ImageAwesome.CreateImageSource(vector, Brushes.Red, 100d);
+            var imageSource = ImageAwesome.CreateImageSource(FontAwesomeIcon.QuestionCircle, Brushes.Red, 100d);
             _defaultVisual = new SceneNodeVisual("(removed)", "(removed node)", "(removed node type)", new IconSet(imageSource));
         }
 
