@@ -9,6 +9,7 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Ixdalin.MapView.Core.Desktop.Constants;
 using Ixdalin.MapView.Core.Desktop.Properties;
 using MWF = System.Windows.Forms;
 
@@ -68,7 +69,7 @@ namespace Ixdalin.MapView.Core.Desktop.Common
         /// This can be called directly as well as from the command; a null or empty keyword opens
         /// the file at its default page.
         /// </summary>
-        public static void ShowHelp(string helpFilename = "AMS_Map_View.chm", string keyword = null)
+        public static void ShowHelp(string helpFilename = HelpConstants.HelpFilename, string keyword = null)
         {
             var helpFilePath = HelpFilePathProvider.Instance.GetHelpPath(helpFilename);
             if (helpFilePath == null)

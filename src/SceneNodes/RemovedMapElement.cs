@@ -9,6 +9,7 @@
 using System.Windows.Media;
 using Ixdalin.MapView.Client.Models;
 using Ixdalin.MapView.Core.Commands;
+using Ixdalin.MapView.Core.Desktop.Constants;
 using Ixdalin.MapView.Core.SceneNodes;
 using FontAwesome.WPF;
 
@@ -29,13 +30,13 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
                                  CommandDescriptor[]? commands = null,
                                  SceneNodeVisual? visual = null,
                                  SceneNodeInfo? sceneNodeInfo = null)
-            : base("(removed)",
+            : base(SceneNodeConstants.RemovedSceneId,
                   null,
                   moduleId,
-                  "(removed node)",
-                  "(removed node type)",
-                  "(removed node type)",
-                  "(removed device family)",
+                  SceneNodeConstants.RemovedSceneName,
+                  SceneNodeConstants.RemovedSceneTypeName,
+                  SceneNodeConstants.RemovedSceneTypeName,
+                  SceneNodeConstants.RemovedDeviceFamily,
                   description,
                   commands,
                   (SceneNodeCategory)99999,

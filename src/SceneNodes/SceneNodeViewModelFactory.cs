@@ -11,6 +11,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
+using Ixdalin.MapView.Core.Desktop.Constants;
 using Ixdalin.MapView.Core.Desktop.Extensions;
 using Ixdalin.MapView.Core.Desktop.ViewModels;
 using Ixdalin.MapView.Core.Policies;
@@ -23,7 +24,7 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
         /// <summary>
         /// Width 32 and height 48 for every item this factory creates.
         /// </summary>
-        private static readonly Size DefaultSize = new Size(32, 48);
+        private static readonly Size DefaultSize = new Size(SceneNodeConstants.MapItemWidth, SceneNodeConstants.MapItemHeight);
 
         private readonly IExtensionManager _extensionManager;
         private readonly IMapViewPolicy _policy;
@@ -46,7 +47,7 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
             MapItemViewModel? viewModel = null;
 
             // Exact, case-sensitive comparison with the family name.
-            if (sceneNode.DeviceFamily == "AreaFamilies.IAreas" )
+            if (sceneNode.DeviceFamily == DeviceFamilyContants.IntrusionArea )
             {
                 viewModel = new PolyLineMapItemViewModel(_repository, _policy, renderContext, sceneNode)
                 {
@@ -66,7 +67,7 @@ namespace Ixdalin.MapView.Core.Desktop.SceneNodes
                     InEditMode = inEditMode,
                     IsSelected = isSelected,
                     IsRemoved = sceneNode is RemovedMapElement,
-                    IconName = "ExternalLink"
+                    IconName = IconNamesItemsSource.ExternalLink
                 };
             }
             else if (sceneNode.Id.StartsWith("Link:"))
