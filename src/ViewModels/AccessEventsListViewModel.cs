@@ -435,7 +435,7 @@ public class AccessEventsListViewModel : BindableBase
 
       _configViewModel.SetDeviceFilter(deviceFilterConfig.DeviceIds);
       var dialog = new AccessEventsDeviceConfigDialog { DataContext = _configViewModel };
-      if (await DialogHost.Show(dialog, "MainWindowDialogHost") is not List<string> deviceIds)
+      if (await DialogHost.Show(dialog, MapViewerConstants.MainWindowDialogHost) is not List<string> deviceIds)
       {
         return;
       }

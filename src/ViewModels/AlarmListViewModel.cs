@@ -325,7 +325,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 var messageText = string.Format(Resources.AlarmListViewModel_MsgQueryFmtConfirmMultiAlarmsDelete, selected.Length);
                 var dlg = new ConfirmationDialog { MessageText = messageText };
 
-                if (await DialogHost.Show(dlg, "MainWindowDialogHost") is bool result && !result)
+                if (await DialogHost.Show(dlg, MapViewerConstants.MainWindowDialogHost) is bool result && !result)
                 {
                     return;
                 }
@@ -392,7 +392,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 var vm = new AlarmCategoriesViewModel();
                 await vm.Init(alarmRules);
                 var dlg = new AlarmCategoriesDialog { DataContext = vm };
-                if (await DialogHost.Show(dlg, "MainWindowDialogHost") is bool result && !result)
+                if (await DialogHost.Show(dlg, MapViewerConstants.MainWindowDialogHost) is bool result && !result)
                 {
                     return;
                 }
@@ -453,7 +453,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         private static async Task OnShowAlarmChangesCommandAsync()
         {
-            await DialogHost.Show(new AlarmAuditTrailDialog(), "MainWindowDialogHost");
+            await DialogHost.Show(new AlarmAuditTrailDialog(), MapViewerConstants.MainWindowDialogHost);
         }
 
         private async Task OnAlarmAsync(AlarmChangeNotification changeNotification)
@@ -613,7 +613,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             }
 
             var dlg = new ConfirmationDialog { MessageText = Resources.AlarmListViewModel_AlarmsInProgressWillBeSetToNewOnLogoff };
-            if (await DialogHost.Show(dlg, "MainWindowDialogHost") is bool result && !result)
+            if (await DialogHost.Show(dlg, MapViewerConstants.MainWindowDialogHost) is bool result && !result)
             {
                 lor.Cancel = true;
                 return;
@@ -759,7 +759,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 if (!isReload)
                 {
                     var view = new UnhandledAlarmsDialog(unhandledAlarms.Value);
-                    await DialogHost.Show(view, "MainWindowDialogHost");
+                    await DialogHost.Show(view, MapViewerConstants.MainWindowDialogHost);
 
                     showUnhandled = view.IsShowUnhandledSelected;
 
