@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Ixdalin.MapView.Core.Areas;
 using Ixdalin.MapView.Core.Commands;
 using Ixdalin.MapView.Core.Desktop.Common;
+using Ixdalin.MapView.Core.Desktop.Constants;
 using Ixdalin.MapView.Core.Desktop.Extensions;
 using Ixdalin.MapView.Core.Desktop.Mediator;
 using Ixdalin.MapView.Core.Desktop.Models;
@@ -161,10 +162,10 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 case AreaArmingStates.RESTRICTED_BUT_UNSET:
                 case AreaArmingStates.PARTIALIZED:
                 case AreaArmingStates.PART_ON_DELAY:
-                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_All_On_Instant");
+                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == CommandTypeConstants.CommandTypeId_AllOnInstant);
                 case AreaArmingStates.ALL_ON_INSTANT:
                 case AreaArmingStates.ALL_ON_DELAY:
-                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == "IArea_ArmDisarm_Disarm_Area");
+                    return commands.FirstOrDefault(c => c.CanExecute && c.Id == CommandTypeConstants.CommandTypeId_DisarmArea);
                 default:
                     return null;
             }
