@@ -220,10 +220,10 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     }
                 }
 
-                string CommandGroup = "initial";
+                string previousCommandGroup = "initial";
                 foreach (var commandDescriptor in intersectCommands)
                 {
-                    if (CommandGroup != "initial" && commandDescriptor.Group != CommandGroup)
+                    if (previousCommandGroup != "initial" && commandDescriptor.Group != previousCommandGroup)
                     {
                         listItems.Add(null);
                     }
@@ -232,7 +232,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                         Command = new RelayAsyncCommand(() => OnExecuteAreaCommand(commandDescriptor), () => true)
                     };
                     listItems.Add(menuItemCmd);
-                    CommandGroup = commandDescriptor.Group;
+                    previousCommandGroup = commandDescriptor.Group;
                 }
 
                 if (selectedAreas.Length == 1)
