@@ -75,7 +75,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
       this.Title = title;
     }
 
-    internal async Task LoadMapElementsAsync(string a, ISceneNodeProvider provider, bool clearExisting = true)
+    internal async Task LoadMapElementsAsync(string moduleId, ISceneNodeProvider provider, bool clearExisting = true)
     {
       try
       {
