@@ -82,11 +82,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 player.Stop();
             }
 
-            if (_dictPlayers.TryGetValue(alarmCategory, out SoundPlayer player2))
+            if (_dictPlayers.TryGetValue(alarmCategory, out SoundPlayer categoryPlayer))
             {
                 _timeLastSound = DateTime.Now;
                 // note: SoundPlayer in .NET Framework can never play 2 sounds at the same time!
-                player2.Play();
+                categoryPlayer.Play();
             }
             else
             {
