@@ -844,11 +844,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     CreatedUntil = DateTimeOffset.UtcNow,
                     Take = MaxNumberOfAlarms
                 };
-                var removedAlarms = await Session.Current.AlarmsClient.Alarms.GetActiveAlarmsAsync(null, alarmQuery);
-                if (removedAlarms != null)
+                var missedAlarms = await Session.Current.AlarmsClient.Alarms.GetActiveAlarmsAsync(null, alarmQuery);
+                if (missedAlarms != null)
                 {
                     var existing = new HashSet<Guid>(Alarms.Select(a => a.AlarmId));
-                    foreach (var alarm in removedAlarms.Where(a => !existing.Contains(a.Id))
+                    foreach (var alarm in missedAlarms.Where(a => !existing.Contains(a.Id))
                              .Select(alarmModel => new AlarmViewModel(alarmModel, this)))
                     {
                         InsertAlarm(alarm);
