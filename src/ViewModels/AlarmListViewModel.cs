@@ -243,10 +243,10 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             return InitializeAsync(true);
         }
 
-        private Task OnDisconnected(Exception arg)
+        private Task OnDisconnected(Exception exception)
         {
             _logger.Information("Alarms backend offline");
-            if (arg != null && !_lastOfflineTime.HasValue)
+            if (exception != null && !_lastOfflineTime.HasValue)
             {
                 _lastOfflineTime = DateTimeOffset.UtcNow;
             }
