@@ -601,7 +601,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             }
         }
 
-        private static void ShowToastMessage(AlarmViewModel a)
+        private static void ShowToastMessage(AlarmViewModel alarmViewModel)
         {
         }
 
