@@ -199,13 +199,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         private static Func<MapElement, bool> GetRootNodeFilter(AccessEventsDeviceViewModel root)
         {
-            var categoryFilter = root.Id switch
+            return root.Id switch
             {
                 ROOT_ENTR_ID => new Func<MapElement, bool>(x => x.Category == SceneNodeCategory.Entrance),
                 _ => new Func<MapElement, bool>(_ => false)
             };
-
-            return categoryFilter;
         }
     }
 }

@@ -389,8 +389,7 @@ public class AccessEventsListViewModel : BindableBase
     }
 
     PauseRefresh = true;
-    var scenesEnumerable = await Mediator.GetScenesBySceneNodeIdsAsync(new List<string> { SelectedItem.EventData.DeviceId });
-    var scenes = scenesEnumerable.ToArray();
+    var scenes = (await Mediator.GetScenesBySceneNodeIdsAsync(new List<string> { SelectedItem.EventData.DeviceId })).ToArray();
 
     _wpfContext.Invoke(() =>
     {

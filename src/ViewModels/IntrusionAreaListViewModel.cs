@@ -237,8 +237,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 if (selectedAreas.Length == 1)
                 {
-                    var assignedScenes = await Mediator.GetScenesBySceneNodeIdsAsync(new[] { SelectedArea.Id }).ConfigureAwait(false);
-                    var scenes = assignedScenes.ToArray();
+                    var scenes = (await Mediator.GetScenesBySceneNodeIdsAsync(new[] { SelectedArea.Id }).ConfigureAwait(false)).ToArray();
 
                     // adding separator only when commands were added
                     if (listItems.Count > 0)
