@@ -42,7 +42,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         public async Task InitializeAsync()
         {
-            if (MapElement is RemovedMapElement removed)
+            if (MapElement is RemovedMapElement)
             {
                 return;
             }
