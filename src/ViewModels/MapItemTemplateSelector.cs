@@ -15,23 +15,23 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            var menuItem = item as MapItemViewModel;
-            if (menuItem is DeviceMapItemViewModel)
+            var mapItem = item as MapItemViewModel;
+            if (mapItem is DeviceMapItemViewModel)
             {
                 return DeviceDataTemplate;
             }
 
-            if (menuItem is SymbolLinkMapItemViewModel)
+            if (mapItem is SymbolLinkMapItemViewModel)
             {
                 return SymbolLinkDataTemplate;
             }
 
-            if (menuItem is PolyLinkMapItemViewModel)
+            if (mapItem is PolyLinkMapItemViewModel)
             {
                 return PolyLinkDataTemplate;
             }
 
-            if (menuItem is PolyLineMapItemViewModel)
+            if (mapItem is PolyLineMapItemViewModel)
             {
                 return PolyLineDataTemplate;
             }
