@@ -376,17 +376,17 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 _wpfContext.Invoke(() => newNode.IsSelected = true);
 
-                var guid = newNode.ParentSceneId;
-                while (guid != 0)
+                var parentSceneId = newNode.ParentSceneId;
+                while (parentSceneId != 0)
                 {
-                    var node = scenes.FirstOrDefault(x => x.SceneId == guid);
+                    var node = scenes.FirstOrDefault(x => x.SceneId == parentSceneId);
                     if (node is null)
                     {
                         break;
                     }
 
                     _wpfContext.Invoke(() => node.IsExpanded = true);
-                    guid = node.ParentSceneId;
+                    parentSceneId = node.ParentSceneId;
                 }
 
                 if (addToHistory)
