@@ -130,11 +130,11 @@ public class SceneNodesViewModel : BaseEditorViewModel
         }
 
         DeviceListViewModel devicesViewModel = null;
-        foreach (var i in from m in ExtensionManager.Instance.Modules where m.SceneNodeProvider != null select m)
+        foreach (var module in from m in ExtensionManager.Instance.Modules where m.SceneNodeProvider != null select m)
         {
-            devicesViewModel ??= new DeviceListViewModel(i.ModuleName, _policy, _repository, Mediator)
+            devicesViewModel ??= new DeviceListViewModel(module.ModuleName, _policy, _repository, Mediator)
                 {InEditMode = InEditMode};
-            await devicesViewModel.LoadMapElementsAsync(i.ModuleId.ToString(), i.SceneNodeProvider, false);
+            await devicesViewModel.LoadMapElementsAsync(module.ModuleId.ToString(), module.SceneNodeProvider, false);
             if (!_models.Contains(devicesViewModel))
             {
                 _models.Add(devicesViewModel);
