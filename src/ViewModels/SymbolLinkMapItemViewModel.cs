@@ -111,11 +111,11 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
     protected override PropertyDefinitionCollection CreatePropertyDefinitions()
     {
-      PropertyDefinitionCollection r = base.CreatePropertyDefinitions();
-      int? order = r.Last().DisplayOrder + 1;
+      PropertyDefinitionCollection propertyDefinitions = base.CreatePropertyDefinitions();
+      int? order = propertyDefinitions.Last().DisplayOrder + 1;
       string category = Resources.PropertiesCategoryGeneral;
 
-      r.Add(new PropertyDefinition
+      propertyDefinitions.Add(new PropertyDefinition
       {
         TargetProperties = new List<string> { nameof(ReferencedSceneId) },
         Category = category,
@@ -123,7 +123,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         DisplayOrder = order++
       });
 
-      r.Add(new PropertyDefinition
+      propertyDefinitions.Add(new PropertyDefinition
       {
         TargetProperties = new List<string> { nameof(IconName) },
         Category = category,
@@ -131,7 +131,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
         DisplayOrder = order
       });
 
-      return r;
+      return propertyDefinitions;
     }
 
     public override System.Collections.Generic.IDictionary<string, string> GetProperties()
@@ -204,14 +204,14 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
           .RootScene.Descendants()
           .ToDictionary(x => x.SceneId, x => x);
 
-      var r = new ItemCollection();
+      var items = new ItemCollection();
 
       foreach (int sceneId in scenes.Keys)
       {
-        r.Add(sceneId, FullQualifiedSceneName(scenes[sceneId].SceneId, scenes));
+        items.Add(sceneId, FullQualifiedSceneName(scenes[sceneId].SceneId, scenes));
       }
 
-      return r;
+      return items;
     }
 
     private static string FullQualifiedSceneName(int sceneId, Dictionary<int, SceneViewModel> scenes)
@@ -253,18 +253,18 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
     public ItemCollection GetValues()
     {
-      var r = new ItemCollection();
+      var items = new ItemCollection();
 
-      r.Add(ChevronLeft, Resources.PropertyListIcon_ArrowLeft);
-      r.Add(ChevronUp, Resources.PropertyListIcon_ArrowUp);
-      r.Add(ChevronRight, Resources.PropertyListIcon_ArrowRight);
-      r.Add(ChevronDown, Resources.PropertyListIcon_ArrowDown);
-      r.Add(Expand, Resources.PropertyListIcon_Expand);
-      r.Add(SearchPlus, Resources.PropertyListIcon_ZoomIn);
-      r.Add(SearchMinus, Resources.PropertyListIcon_ZoomOut);
-      r.Add(ExternalLink, Resources.PropertyListIcon_Link);
+      items.Add(ChevronLeft, Resources.PropertyListIcon_ArrowLeft);
+      items.Add(ChevronUp, Resources.PropertyListIcon_ArrowUp);
+      items.Add(ChevronRight, Resources.PropertyListIcon_ArrowRight);
+      items.Add(ChevronDown, Resources.PropertyListIcon_ArrowDown);
+      items.Add(Expand, Resources.PropertyListIcon_Expand);
+      items.Add(SearchPlus, Resources.PropertyListIcon_ZoomIn);
+      items.Add(SearchMinus, Resources.PropertyListIcon_ZoomOut);
+      items.Add(ExternalLink, Resources.PropertyListIcon_Link);
 
-      return r;
+      return items;
     }
   }
 }
