@@ -447,10 +447,9 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     return null;
                 }
 
-                var imageSource = MapElement.Visual.IconSetOverride != null
+                return MapElement.Visual.IconSetOverride != null
                     ? MapElement.Visual.IconSetOverride.GetImageSource(IconWidth, !IsDarkBackground)
                     : MapElement.Visual.IconSet.GetImageSource(IconWidth, !IsDarkBackground);
-                return imageSource;
             }
         }
 

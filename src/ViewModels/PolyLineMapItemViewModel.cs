@@ -304,8 +304,7 @@ public class PolyLineMapItemViewModel : MapItemViewModel
             var titleAlignmentSer = properties[nameof(TitleAlignment)];
             try
             {
-                var titleAlignment = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), titleAlignmentSer);
-                TitleAlignment = titleAlignment;
+                TitleAlignment = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), titleAlignmentSer);
             }
             catch (Exception ex)
             {

@@ -268,8 +268,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
         public async Task<bool> HighlightSceneNodeOnCurrentMap(string deviceId)
         {
-            var res = await HighlightSceneNodeOnCurrentMap(new List<string> { deviceId });
-            return res;
+            return await HighlightSceneNodeOnCurrentMap(new List<string> { deviceId });
         }
 
         public async Task<bool> HighlightSceneNodeOnCurrentMap(IEnumerable<string> deviceIds)
@@ -437,8 +436,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                     return;
                 }
 
-                var flag = await CreateSceneViewModel.ValidateImageFileSizeAsync(vm.ImagePath);
-                if (!flag)
+                if (!await CreateSceneViewModel.ValidateImageFileSizeAsync(vm.ImagePath))
                 {
                     return;
                 }
@@ -572,8 +570,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
 
                 if (!string.IsNullOrWhiteSpace(vm.ImagePath) && vm.ImagePath != Resources.UpdateSceneDialog_FilenameUnchanged)
                 {
-                    var flag = await CreateSceneViewModel.ValidateImageFileSizeAsync(vm.ImagePath);
-                    if (!flag)
+                    if (!await CreateSceneViewModel.ValidateImageFileSizeAsync(vm.ImagePath))
                     {
                         return;
                     }

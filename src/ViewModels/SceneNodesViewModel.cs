@@ -105,8 +105,7 @@ public class SceneNodesViewModel : BaseEditorViewModel
 
         foreach (var m in _models)
         {
-            bool wasFound = await m.NavigateToDeviceAsync(deviceId);
-            if (wasFound)
+            if (await m.NavigateToDeviceAsync(deviceId))
             {
                 return true;
             }
