@@ -329,7 +329,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             {
                 var info = context.GetProcessingInfo(item.ModuleNodeId);
 
-                item.AlarmProcessingState = (AlarmProcessingState)(info?.State ?? AlarmProcessingState.None);
+                item.AlarmProcessingState = info?.State ?? AlarmProcessingState.None;
                 item.AlarmProcessingStateToolTip = info?.AlarmTitle ?? string.Empty;
                 item.IsFocused = info?.IsFocused ?? false;
             }
