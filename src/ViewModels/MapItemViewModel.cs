@@ -104,7 +104,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
             get { return _title; }
             set
             {
-                if (string.IsNullOrWhiteSpace(value) || value == "@useDefault")
+                if (string.IsNullOrWhiteSpace(value) || value == MapElement.UseDefaultKey)
                 {
                     value = MapElement.OriginalName;
                 }

@@ -380,7 +380,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                 // A link (module "Internal") has no module name to fall back on, so it keeps its own title.
                 if (mapItemViewModel.Title == mapItemViewModel.MapElement.OriginalName && mapItemViewModel.ModuleId != "Internal")
                 {
-                    sceneNode.Name = "@useDefault";
+                    sceneNode.Name = MapElement.UseDefaultKey;
                 }
                 else
                 {
