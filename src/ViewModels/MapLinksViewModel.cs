@@ -1,6 +1,7 @@
 namespace Ixdalin.MapView.Core.Desktop.ViewModels
 {
     using System.Collections.ObjectModel;
+    using Ixdalin.MapView.Core.Desktop.Constants;
     using Ixdalin.MapView.Core.Desktop.Properties;
     using Ixdalin.MapView.Core.Desktop.SceneNodes;
 
@@ -16,7 +17,7 @@ namespace Ixdalin.MapView.Core.Desktop.ViewModels
                                  {
                                      new MapLinkViewModel
                                          {
-                                             IdPrefix = "ExternalLink",
+                                             IdPrefix = SceneNodeConstants.SymbolLinkId,
                                              Name = Resources.MapLinkNameIcon,
                                              IconSize = IconSize,
                                              IconSet = new IconSet(
