@@ -182,9 +182,7 @@ public class PolyLineMapItemViewModel : MapItemViewModel
     {
         _logger = Log.ForContext<MapItemViewModel>();
         _polylineStrokeColor = (Color)System.Windows.Application.Current.TryFindResource("IxdalinLightBlue700");
-        _ = _polylineStrokeColor;
         _polylineDefaultFillColor = (Color)System.Windows.Application.Current.TryFindResource("IxdalinLightBlue500");
-        _ = _polylineDefaultFillColor;
     }
 
     public PolyLineMapItemViewModel(
