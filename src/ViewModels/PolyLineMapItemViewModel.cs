@@ -379,7 +379,7 @@ public class PolyLineMapItemViewModel : MapItemViewModel
 
     internal void UpdatePoint(int idx, Point point)
     {
-        Point correctedPoint = new Point(Math.Round(point.X / _renderContext.Scale), Math.Round(point.Y / _renderContext.Scale)); ;
+        Point correctedPoint = new Point(Math.Round(point.X / _renderContext.Scale), Math.Round(point.Y / _renderContext.Scale));
 
         _pointsOnMap[idx] = correctedPoint;
         OnPropertyChanged(nameof(PointsOnMap));
