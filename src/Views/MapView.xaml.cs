@@ -559,7 +559,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 var view = new DrawPolygonInfoDialog();
 
                 //show the dialog
-                await DialogHost.Show(view, "MainWindowDialogHost");
+                await DialogHost.Show(view, MapViewerConstants.MainWindowDialogHost);
             }
 
             // Show IAs
