@@ -27,6 +27,7 @@ using System.Windows.Input;
 using Ixdalin.MapView.Core.Desktop.Properties;
 using System.Threading.Tasks;
 using Ixdalin.MapView.Core.Desktop.Common;
+using Ixdalin.MapView.Core.Desktop.Constants;
 using System.ComponentModel;
 using System.Linq;
 using Cursors = System.Windows.Input.Cursors;
@@ -386,7 +387,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                     // throw alert when device family is of externallink or link or when devices is already on map except for intrusion areas
                     if (!mapElement.Id.StartsWith("ExternalLink")
                         && !mapElement.Id.StartsWith("Link")
-                        && mapElement.DeviceFamily != "AreaFamilies.IAreas"
+                        && mapElement.DeviceFamily != DeviceFamilyContants.IntrusionArea
                         && ViewModel.MapItems.Any(x => x.MapElement.Id == mapElement.Id))
                     {
                         await MessageBoxes.DoInfoAsync(Properties.Resources.MsgDeviceIsAlreadyOnMap);
@@ -394,7 +395,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                     }
 
                     // Special handling for IA (polyline drawing isn't drop event related)
-                    if (mapElement.DeviceFamily == "AreaFamilies.IAreas")
+                    if (mapElement.DeviceFamily == DeviceFamilyContants.IntrusionArea)
                     {
                         // Super early enable
                         EditModeManager.EditMode = EditMode.EditDrawPolyLine;
