@@ -385,8 +385,8 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                 // neither link kinds nor intrusion areas.
                 case DragDropEffects.Link:
                     // throw alert when device family is of externallink or link or when devices is already on map except for intrusion areas
-                    if (!mapElement.Id.StartsWith("ExternalLink")
-                        && !mapElement.Id.StartsWith("Link")
+                    if (!mapElement.Id.StartsWith(SceneNodeConstants.SymbolLinkId)
+                        && !mapElement.Id.StartsWith(SceneNodeConstants.PolygonLinkId)
                         && mapElement.DeviceFamily != DeviceFamilyContants.IntrusionArea
                         && ViewModel.MapItems.Any(x => x.MapElement.Id == mapElement.Id))
                     {
