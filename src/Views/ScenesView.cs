@@ -165,7 +165,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
                     var data = new DataObject("SceneViewModel", sceneViewModel); 
                     // DoDragDrop runs a modal loop and returns only after the drop or cancel.
                     // DragOver and Drop below fire during that loop.
-                    var dragDropEffects = DragDrop.DoDragDrop((DependencyObject) _treeViewScenes, data,DragDropEffects.Move);
+                    DragDrop.DoDragDrop(_treeViewScenes, data,DragDropEffects.Move);
                 }
                 e.Handled = true;
             }
