@@ -156,7 +156,7 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 			deviceMapItemVM.IsDragActive = true;
 
 			// Create data object. 
-			var d = new DataObject("MapElement", mapElement);
+			var dragData = new DataObject("MapElement", mapElement);
 
 			// Add the initial vector from the device item center to the mouse position to the drag data.
 			var diffVector = pointMousePosRelToElement - new Point(_gridMapItem.ActualWidth / 2,
@@ -164,8 +164,8 @@ namespace Ixdalin.MapView.Core.Desktop.Views
 			// Offset from the grid centre to the cursor; for a 32 by 48 grid pressed at (10, 30)
 			// it is (-6, 6), so a drop target can place the item's centre rather than its corner
 			// under the cursor.
-			d.SetData("DIFF_VECTOR", diffVector);
-			DragDrop.DoDragDrop(sceneCanvas, d, DragDropEffects.Move);
+			dragData.SetData("DIFF_VECTOR", diffVector);
+			DragDrop.DoDragDrop(sceneCanvas, dragData, DragDropEffects.Move);
 
 			deviceMapItemVM.IsDragActive = false;
 			e.Handled = true;
