@@ -81,7 +81,6 @@ namespace Ixdalin.MapView.Core.Desktop.Adorner
 
             for (var i = 0; i < _viewModel.Points.Count; i++)
             {
-                var point = _viewModel.Points[i];
                 var thumb = new Thumb
                 {
                     Tag = i,
