@@ -171,8 +171,7 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
         private async Task ApplyFilter()
         {
             if (!_validationHelper.ValidateAll()) { return; }
-            var valid = await ValidateRanges();
-            if (!valid) { return; }
+            if (!await ValidateRanges()) { return; }
             try
             {
                 IsBusy = true;
