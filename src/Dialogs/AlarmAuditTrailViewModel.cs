@@ -244,9 +244,9 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
                 
 
                 // update ui
-                foreach (var a in alarms.OrderBy(a => a.CreatedOn))
+                foreach (var alarm in alarms.OrderBy(a => a.CreatedOn))
                 {
-                    ToAuditTrailEntries(a).ForEach(x => Events.Add(x));
+                    ToAuditTrailEntries(alarm).ForEach(x => Events.Add(x));
                 }
 
                 if (alarms.Count >= MaxNumberAlarmsToFetch) // Ok, but just for the safety reason
@@ -303,9 +303,9 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
 
                 // status change
                 string localizedActionName;
-                if (entry.NewValues.TryGetValue("AlarmStatusId", out string s))
+                if (entry.NewValues.TryGetValue("AlarmStatusId", out string alarmStatusId))
                 {
-                    localizedActionName = ToLocalizedAlarmState(s);
+                    localizedActionName = ToLocalizedAlarmState(alarmStatusId);
                 }
                 else
                 {
