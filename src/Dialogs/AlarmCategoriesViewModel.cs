@@ -149,16 +149,16 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
         public async Task Init(IEnumerable<AlarmRuleModel> rules)
         {
             // Materializes the rules once because they are enumerated more than once below.
-            var listAndExceptions = rules as AlarmRuleModel[] ?? rules.ToArray();
+            var ruleArray = rules as AlarmRuleModel[] ?? rules.ToArray();
             // First entry is always "NoAlarm"
             var categories = new List<Tuple<string, Guid>> { new (Resources.AlarmCategoriesViewModel_AlarmCategory_NoAlarm, Guid.Empty) };
             // Categories follow the AlarmCategory order of their rules and carry the rule Id, the
             // same value held in RuleGuidNew; Guid.Empty in the first entry stands for no alarm.
-            categories.AddRange(listAndExceptions.OrderBy(x => x.AlarmCategory).Select(c => new Tuple<string, Guid>(CategoryName(c),c.Id)));
+            categories.AddRange(ruleArray.OrderBy(x => x.AlarmCategory).Select(c => new Tuple<string, Guid>(CategoryName(c),c.Id)));
             Categories = categories;
             // Maps event type id to the Id of the rule that triggers on it.
             var dictRulePerEvent = new Dictionary<string, Guid>();
-            foreach (var rule in listAndExceptions)
+            foreach (var rule in ruleArray)
             {
                 if (rule.EventTriggers == null)
                 {
