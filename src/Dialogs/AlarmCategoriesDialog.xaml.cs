@@ -17,9 +17,9 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
         {
             // Acts only once a caller has replaced the self-reference with an
             // AlarmCategoriesViewModel.
-            if (DataContext is AlarmCategoriesViewModel m)
+            if (DataContext is AlarmCategoriesViewModel viewModel)
             {
-                m.SelectedItems = _dataGrid.SelectedItems;
+                viewModel.SelectedItems = _dataGrid.SelectedItems;
             }
         }
     }

@@ -220,10 +220,10 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
             // Keeps the existing rows, including unsaved rule choices, and appends one row per
             // event type not yet listed.
             var currentEvents = new List<EventListEntry>(AllEvents);
-            var dict = AllEvents.ToDictionary(e => e.EventTypeId, e => e);
+            var listedEvents = AllEvents.ToDictionary(e => e.EventTypeId, e => e);
             // New rows get Guid.Empty because Init already listed every type that a rule triggers
             // on.
-            var additionalEvents = _allEventTypes!.Where(x => !dict.ContainsKey(x.Id)).ToArray();
+            var additionalEvents = _allEventTypes!.Where(x => !listedEvents.ContainsKey(x.Id)).ToArray();
             InEventsInit = true;
             currentEvents.AddRange(additionalEvents.Select(et => new EventListEntry(this, et.Id, et.DomainId,
                 et.Name, Guid.Empty)));
@@ -239,8 +239,8 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
         {
             // Prefixes number the categories from 1 for Threat to 4 for Maintenance; any other
             // category is logged and shown under the rule's own name.
-            var x = alarmRuleModel.AlarmCategory;
-            switch (x)
+            var category = alarmRuleModel.AlarmCategory;
+            switch (category)
             {
                 case AlarmCategory.Maintenance:
                     return "4 - " + Resources.AlarmCategory_Maintenance;
@@ -251,7 +251,7 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
                 case AlarmCategory.Threat:
                     return "1 - " + Resources.AlarmCategory_Threat;
                 default:
-                    _logger.Warning($"Unexpected category: {x}");
+                    _logger.Warning($"Unexpected category: {category}");
                     return alarmRuleModel.Name;
             }
         }
@@ -265,9 +265,9 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
             }
             // SetRuleGuidNew bypasses the RuleGuidNew setter, so copying to the selected rows,
             // including the changed row itself, does not call back into this method.
-            foreach (EventListEntry x in SelectedItems)
+            foreach (EventListEntry selectedEntry in SelectedItems)
             {
-                x.SetRuleGuidNew(eventListEntry.RuleGuidNew);
+                selectedEntry.SetRuleGuidNew(eventListEntry.RuleGuidNew);
             }
         }
 
