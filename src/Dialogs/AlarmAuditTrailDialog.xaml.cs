@@ -61,19 +61,19 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
             // throws, is swallowed and treated as not virtual.
             try
             {
-                using (var hModel = new ManagementObjectSearcher("Select * from Win32_ComputerSystem"))
+                using (var searcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystem"))
                 {
-                    using (var hWmiObjects = hModel.Get())
+                    using (var hWmiObjects = searcher.Get())
                     {
                         foreach (var baseObject in hWmiObjects)
                         {
-                            var strM = baseObject["Manufacturer"].ToString().ToLower();
+                            var manufacturer = baseObject["Manufacturer"].ToString().ToLower();
 
                             // Matches a Microsoft manufacturer whose model contains VIRTUAL in any
                             // case, any manufacturer containing "vmware", or a model exactly equal
                             // to "VirtualBox"; for example, manufacturer "VMware, Inc." returns
                             // true.
-                            if ((strM == "microsoft corporation" && baseObject["Model"].ToString().ToUpperInvariant().Contains("VIRTUAL")) || strM.Contains("vmware") || baseObject["Model"].ToString() == "VirtualBox")
+                            if ((manufacturer == "microsoft corporation" && baseObject["Model"].ToString().ToUpperInvariant().Contains("VIRTUAL")) || manufacturer.Contains("vmware") || baseObject["Model"].ToString() == "VirtualBox")
                             {
                                 return true;
                             }
