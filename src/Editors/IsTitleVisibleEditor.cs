@@ -16,7 +16,7 @@ namespace Ixdalin.MapView.Core.Desktop.Editors
                 Margin = new Thickness(0)
             };
 
-            var isChecked = new Binding("Value")
+            var isCheckedBinding = new Binding("Value")
             {
                 Source = propertyItem,
                 ValidatesOnExceptions = true,
@@ -24,7 +24,7 @@ namespace Ixdalin.MapView.Core.Desktop.Editors
                 Mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay
             };
 
-            BindingOperations.SetBinding(result, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, isChecked);
+            BindingOperations.SetBinding(result, System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, isCheckedBinding);
 
             return result;
         }
