@@ -5,6 +5,7 @@
  * change notifications.
  */
 using Ixdalin.MapView.Core.Desktop.Properties;
+using Ixdalin.MapView.Core.Desktop.ViewModels;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
@@ -47,9 +48,9 @@ namespace Ixdalin.MapView.Core.Desktop.Dialogs
         /// <summary>
         /// Example: 150 unhandled alarms with show selected displays the hint, while 100 does not.
         /// </summary>
-        public bool IsHintVisible => IsShowUnhandledSelected && _numUnhandled > 100;
+        public bool IsHintVisible => IsShowUnhandledSelected && _numUnhandled > AlarmListViewModel.MaxNumberOfAlarms;
 
-        public string NoteUnhandledAlarms => string.Format(Properties.Resources.UnhandledAlarmsDialog_FmtNoteUnhandledAlarms, _numUnhandled, 100);
+        public string NoteUnhandledAlarms => string.Format(Properties.Resources.UnhandledAlarmsDialog_FmtNoteUnhandledAlarms, _numUnhandled, AlarmListViewModel.MaxNumberOfAlarms);
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
